@@ -1,0 +1,10 @@
+namespace EvdeVel.Spider
+{
+    public class LegacySpider : SpiderBase
+    {
+        public LegacySpider(int launchId)
+        {
+            this.LaunchId = launchId;
+        }
+    }
+}
