@@ -250,7 +250,7 @@ namespace EvdeVel.Common
                 Logger.LogFormat("Use config path {0}", configPath);
             }
 
-            return string.Empty;
+            return configPath;
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace EvdeVel.Common
                 // is left as is.
                 if (string.IsNullOrEmpty(this.Configuration.ClientId))
                 {
-                    this.ClientId = Guid.NewGuid().ToString();
+                    this.Configuration.ClientId = Guid.NewGuid().ToString();
                 }
 
                 this.LocalLogFile = m_configuration.LocalLogFile;
