@@ -4,6 +4,7 @@
  * EvdeVel.Common.dll.config, which the build writes beside EvdeVel.Common.dll on Linux.
  */
 #include <dlfcn.h>
+#include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -60,4 +61,22 @@ void *GetProcAddress(HMODULE module, const char *procName)
 BOOL FreeLibrary(HMODULE module)
 {
     return module != NULL && dlclose(module) == 0;
+}
+
+/* Window messages for the loader ActiveX cannot reach its stand-in control: answered, nothing else. */
+intptr_t SendMessage(void *window, int message, intptr_t wParam, intptr_t lParam)
+{
+    (void)window;
+    (void)message;
+    (void)wParam;
+    (void)lParam;
+    return 0;
+}
+
+/* Windows of another process cannot be joined under Mono: the window stays where it is. */
+void *SetParent(void *child, void *newParent)
+{
+    (void)child;
+    (void)newParent;
+    return NULL;
 }
