@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.WinForms;
 
-namespace DRARORO.MITEVEX.SharedLogin
+namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
 {
     /// <summary>
     /// Static state is shared by every WebView2 in the process, so there is one data folder per
@@ -140,7 +140,7 @@ namespace DRARORO.MITEVEX.SharedLogin
             GetCookiesInternal(cookiemanager, url);
         }
 
-        public async static void SetWebViewEnv(WebView2 webView, bool privateMode = false)
+        public async static void SetWebViewEnv(WebView2 webView, bool privateMode = false, bool azureAccountMode = false)
         {
             string folder = "";
 
@@ -173,7 +173,10 @@ namespace DRARORO.MITEVEX.SharedLogin
                 Environment.SetEnvironmentVariable("WEBVIEW2_ADDITIONAL_BROWSER_ARGUMENTS", "--disable-features=msSmartScreenProtection");
             }
 
-            var env = await CoreWebView2Environment.CreateAsync(null, folder).ConfigureAwait(false);
+            // In Azure account mode WebView2 signs in with the account the user is signed in to
+            // Windows with.
+            var options = new CoreWebView2EnvironmentOptions { AllowSingleSignOnUsingOSPrimaryAccount = azureAccountMode };
+            var env = await CoreWebView2Environment.CreateAsync(null, folder, options).ConfigureAwait(false);
             await webView.EnsureCoreWebView2Async(env);
         }
 

@@ -30,8 +30,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
     using System.Xml;
     using System.ComponentModel;
 
-    using msclr.interop;
-
     /// <summary>
     /// Holds the normalized server URL and the one-time result of the single sign-on check, and
     /// raises Authenticated, ValidateAuthentication and Error for the form.
@@ -59,7 +57,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         public AuthenticationForm GetAuthenticationForm()
         {
             Trace.WriteLine("[SLM::FormAuthenticator::GetAuthenticationForm] Called.");            
-            return new AuthenticationForm(this);
+            return AuthenticationFromCreator.GetAuthenticationForm(this);
         }
 
         /// <summary>
@@ -342,6 +340,11 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 isForceEmbeddedIEMode_ = value;
             }
         }
+
+        /// <summary>
+        /// Lets WebView2 sign in with the account the user is signed in to Windows with.
+        /// </summary>
+        public bool AzureAccountMode { get; set; }
 
         public bool IsForceAuthMode
         {

@@ -168,6 +168,15 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             return;
         }
 
+        /// <summary>
+        /// The first navigation, to the target.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            webBrowser_.Navigate(targetUri_);
+        }
+
         protected override void ShowInformationMessage(
             string message, 
             [MarshalAs(UnmanagedType.U1)]

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using System.Text;
-using VBInterop;
+using DRARORO.MITEVEX.SharedLogin.CommonUtilities;
 using System.ComponentModel;
 using System.Web;
 using Microsoft.Win32;
@@ -14,16 +14,15 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 {
     public class AuthenticationForm : Form
     {
-        private bool isQcbinContext_;
-        private Uri targetUri_;
+        internal bool isQcbinContext_;
+        internal Uri targetUri_;
         private bool isRunComShowDialog_;
         private bool isWebView2Installed_;
         private Microsoft.Web.WebView2.WinForms.WebView2 webView_;
         private int retryCount_;
         private System.Windows.Forms.WebBrowser webBrowser_;
-        private System.Windows.Forms.Label redirectLabel_;
+        internal System.Windows.Forms.Label redirectLabel_;
         private System.Windows.Forms.Label statusLabel_;
-        internal readonly msclr.com.m parentForm_;
         internal FormAuthenticator authenticator_;
         internal bool isAuthenticated_;
         internal Timer CookieTimer_;
@@ -36,14 +35,14 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         const string INFO_AUTHENTICATING_MSG = "Authenticating with your default web browser...";
         const string INFO_AUTHENTICATING_EMBED_MSG = "Authenticating with the embedded web browser...";
 
-        const string ERROR_READ_RESPONSE_MSG = "Authentication failed.\nError reading server response";
+        internal const string ERROR_READ_RESPONSE_MSG = "Authentication failed.\nError reading server response";
         const string ERROR_AUTH_FAILED_MSG = "Authentication failed.\nContact your system administrator for help.";
         const string ERROR_UNEXPECTED_MSG = "Authentication failed.";
         const string ERROR_AUTH_TIMEOUT_MSG = "Authentication failed.\nAuthentication timed out.";
 
         const string STATUS_DONE_MSG = "Done";
-        const string STATUS_ERROR_MSG = "Error";
-        const string STATUS_NAVIGATING_MSG = "Navigating";
+        internal const string STATUS_ERROR_MSG = "Error";
+        internal const string STATUS_NAVIGATING_MSG = "Navigating";
 
 
         #endregion
@@ -116,16 +115,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 }
                 finally
                 {
-                    try
-                    {
-                        base.Dispose(disposing);
-                    }
-                    finally
-                    {
-                        // The parent is disposed in a finally block so it is released even when
-                        // disposing the base form throws.
-                        parentForm_.Dispose();
-                    }
+                    base.Dispose(disposing);
                 }
             }
             else
@@ -135,6 +125,71 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         }
 
         #region Method, Event
+
+        /// <summary>
+        /// Sets the target URI, the web gate settings and the timers of the login window.
+        /// </summary>
+        internal AuthenticationForm(FormAuthenticator authenticator)
+        {
+            authenticator_ = authenticator;
+            targetUri_ = new Uri(authenticator.TargetUrl);
+            webgateConfig = WebgateConfig.Load();
+            CookieTimer_ = new Timer();
+            RetryTimer_ = new Timer();
+            // Removed again when the form closes.
+            AppDomain.CurrentDomain.AssemblyResolve += Module1.OnWebView2AssemblyResolve;
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The window that waits while the user signs in with the default web browser.
+        /// </summary>
+        internal static AuthenticationForm GetInstance(FormAuthenticator authenticator, PelrobexRestClient client)
+        {
+            AuthenticationForm form = new AuthenticationForm(authenticator);
+            form.client = client;
+            return form;
+        }
+
+        /// <summary>
+        /// Opens the SSO confirmation of the initiation in the default web browser, then polls the
+        /// initiation in the background until it carries a token or the authentication timeout
+        /// passes. False when the browser cannot be opened.
+        /// </summary>
+        internal bool PrepareDefaultBrowser(OspAuthEntity osp)
+        {
+            try
+            {
+                OpenPelrobexInDefaultWebBrowser(osp.Entity.InitiationId);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(string.Format("[SLM::AuthenticationForm::PrepareDefaultBrowser] Failed: '{0}'", ex.Message));
+                return false;
+            }
+
+            ShowInformationMessage(INFO_AUTHENTICATING_MSG, true);
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (sender, e) => e.Result = WaitForSsoToken(osp);
+            worker.RunWorkerCompleted += OnRunWorkerCompleted;
+            worker.RunWorkerAsync();
+            return true;
+        }
+
+        private OspAuthEntity WaitForSsoToken(OspAuthEntity osp)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(webgateConfig.AuthenticationTimeout);
+            while (DateTime.Now < deadline)
+            {
+                OspAuthEntity result = client.VerifyAuthentication(osp);
+                if (result != null && result.Entity != null && !string.IsNullOrEmpty(result.Entity.Token))
+                {
+                    return result;
+                }
+                System.Threading.Thread.Sleep(1000);
+            }
+            return null;
+        }
 
         /// <summary>
         /// This method will be called by .NET COM Client. 
@@ -241,7 +296,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         /// <summary>
         /// Parse Credential Token(SSOToken).
         /// </summary>
-        private void ParseCookie(Uri uri, bool isQcbinContext, string cookieHeaders)
+        internal bool ParseCookie(Uri uri, bool isQcbinContext, string cookieHeaders)
         {
             // An empty cookie string after reaching the target counts as a failed sign-in, not as
             // a retryable state.
@@ -252,6 +307,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 ShowNavigationStatusMessage(STATUS_ERROR_MSG);
                 CommonErrorEventArgs errorEventArgs = new CommonErrorEventArgs(new Exception("Response cookie headers are either null or empty"), uri.ToString(), this);
                 authenticator_.OnError(errorEventArgs);
+                return false;
             }
             else
             {
@@ -269,7 +325,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                         ShowNavigationStatusMessage(STATUS_ERROR_MSG);
                         CommonErrorEventArgs errorEventArgs = new CommonErrorEventArgs(new Exception("Authentication failure: cannot verify current logged on user."), uri.ToString(), this);
                         authenticator_.OnError(errorEventArgs);
-                        return;
+                        return false;
                     }
                 }
                 AuthenticatedEventArgs authenticatedEventArgs = new AuthenticatedEventArgs(cookieHeaders, authenticator_.TargetUrl, this);
@@ -304,7 +360,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                     // raise 'Error' event
                     CommonErrorEventArgs errorEventArgs = new CommonErrorEventArgs(exception, uri.ToString(), this);
                     authenticator_.OnError(errorEventArgs);
-                    return;
+                    return false;
                 }
 
                 // ValidateUsername raises the error event itself on a mismatch, so this branch
@@ -336,7 +392,9 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                         System.Diagnostics.Trace.WriteLine("[SLM::AuthenticationForm::Navigated] Call 'OnAuthenticated'");
                         authenticator_.OnAuthenticated(authenticatedEventArgs);
                     }
+                    return true;
                 }
+                return false;
             }
         }
 
@@ -535,7 +593,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             AppDomain.CurrentDomain.AssemblyResolve -= Module1.OnWebView2AssemblyResolve;
         }
 
-        private string ReadCookieHeadersAsString(Uri uri)
+        internal string ReadCookieHeadersAsString(Uri uri)
         {
             System.Diagnostics.Trace.WriteLine(string.Format("\n[SLM::AuthenticationForm::ReadCookieHeadersAsString] Uri: '{0}'", uri.AbsoluteUri));
 
@@ -580,7 +638,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             return cookieData.ToString();
         }
 
-        private bool IsSameUri(Uri webBrowserUri, Uri targetUri)
+        internal bool IsSameUri(Uri webBrowserUri, Uri targetUri)
         {
             // Two nulls count as equal here; a single null never matches.
             if (ReferenceEquals(webBrowserUri, targetUri))
@@ -595,7 +653,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             return Uri.Compare(webBrowserUri, targetUri, UriComponents.Scheme | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.SafeUnescaped, StringComparison.InvariantCultureIgnoreCase) == 0;
         }
 
-        private void ShowInformationMessage(string message, Boolean useWaitCursor)
+        protected virtual void ShowInformationMessage(string message, Boolean useWaitCursor = false)
         {
 
             System.Diagnostics.Trace.WriteLine(string.Format(@"[SLM::AuthenticationForm::ShowInformationMessage] '{0}'", message));
@@ -610,7 +668,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             this.UseWaitCursor = useWaitCursor;
         }
 
-        private void ShowNavigationStatusMessage(string message)
+        internal void ShowNavigationStatusMessage(string message)
         {
             System.Diagnostics.Trace.WriteLine(string.Format(@"[SLM::AuthenticationForm::ShowNavigationStatusMessage] '{0}'", message));
             statusLabel_.Text = message;

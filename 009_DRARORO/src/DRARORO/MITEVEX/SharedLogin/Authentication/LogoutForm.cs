@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Diagnostics;
-using msclr.com;
 using System.Runtime.ExceptionServices;
 
 namespace DRARORO.MITEVEX.SharedLogin.Authentication
@@ -12,11 +11,18 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         internal FormLogoutor formLogoutor_;
         private Label labelStatus;
         private Label labelRedirectNotice;
-        internal readonly ComPtr parentForm_;
         private PelrobexRestClient client;
         private System.ComponentModel.Container components = null;
         private bool isRunComShowDialog_;
         private WebgateConfig webgateConfig;
+
+        internal LogoutForm(FormLogoutor formLogoutor)
+        {
+            formLogoutor_ = formLogoutor;
+            webgateConfig = WebgateConfig.Load();
+            client = new PelrobexRestClient(formLogoutor.ServerUrl);
+            InitializeComponent();
+        }
 
         #region MFC 
 
@@ -127,14 +133,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 }
                 finally
                 {
-                    try
-                    {
-                        base.Dispose(true);
-                    }
-                    finally
-                    {
-                        parentForm_.Dispose();
-                    }
+                    base.Dispose(true);
                 }
             }
             else

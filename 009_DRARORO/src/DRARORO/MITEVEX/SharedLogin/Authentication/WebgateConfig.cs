@@ -33,6 +33,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 
         private bool useEmbededWebBrowser;
         private bool isForceEmbeddedIEMode;
+        private bool isAllowSingleSignOnUsingOSPrimaryAccount;
         private int authenticationTimeout;
 
         private static WebgateConfig instance = null;
@@ -128,6 +129,10 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                     regValue = tdKey.GetValue("SLMForceEmbededIEBrowser", "N").ToString();
                     bool isForceEmbeddedIEMode = (0 == String.Compare("Y", regValue, StringComparison.OrdinalIgnoreCase));
                     instance.isForceEmbeddedIEMode = isForceEmbeddedIEMode;
+
+                    // Let WebView2 sign in with the Windows account or not
+                    regValue = tdKey.GetValue("SLMAllowSingleSignOnUsingOSPrimaryAccount", "N").ToString();
+                    instance.isAllowSingleSignOnUsingOSPrimaryAccount = (0 == String.Compare("Y", regValue, StringComparison.OrdinalIgnoreCase));
 
                     // Get timeout value for portal authentication
                     if (!int.TryParse(tdKey.GetValue("SLMAuthenticationTimeout", 60).ToString(), out timeout)){
@@ -277,6 +282,11 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         public bool IsForceEmbeddedIEMode
         {
             get { return this.isForceEmbeddedIEMode; }
+        }
+
+        public bool IsAllowSingleSignOnUsingOSPrimaryAccount
+        {
+            get { return this.isAllowSingleSignOnUsingOSPrimaryAccount; }
         }
 
         public int AuthenticationTimeout
