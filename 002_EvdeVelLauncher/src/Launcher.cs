@@ -138,7 +138,7 @@ namespace EvdeVel.Launcher
             }
 
             // initialize command line options
-            IsCommandLineLaunch = option.LaunchFromCommandLine;
+            IsCommandLineLaunch = option.IsCommandline;
             bool restartAsAdmin = false;
 
             // if need run as admind and launcher is not running admin, restart as admin
@@ -211,6 +211,30 @@ namespace EvdeVel.Launcher
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Initiates the launch and, when it can go on, has the spider host deploy the client; the
+        /// client is started when the host reports its spider ready. On failure,
+        /// errorIsPELROBEXAddress tells that the server answered as a PELROBEX server, and
+        /// errorMessage holds the server's status.
+        /// </summary>
+        public bool PrepareLaunch(string url, bool manualLaunch, out bool errorIsPELROBEXAddress, out string errorMessage)
+        {
+            bool slmExist;
+            bool succeed = InitiateLaunch(url, manualLaunch, out slmExist, out errorIsPELROBEXAddress, out errorMessage);
+            if (succeed)
+            {
+                SpiderHost.SpiderReady -= OnSpiderHostReady;
+                SpiderHost.SpiderReady += OnSpiderHostReady;
+                SpiderHost.StartSpider();
+            }
+            return succeed;
+        }
+
+        private void OnSpiderHostReady(object sender, MessageEventArgs e)
+        {
+            OnSpiderReady(SpiderHost.Spider);
         }
 
         public void OnSpiderReady(ISpider spider)

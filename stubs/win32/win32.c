@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Win32 DLLs (kernel32, user32) on Linux under Mono: only the functions that
+ * Stand-in for the Win32 DLLs (kernel32, user32, urlmon) on Linux under Mono: only the functions that
  * the launcher's running code calls. Mono reaches it through the <dllmap> entries in
  * EvdeVel.Common.dll.config, which the build writes beside EvdeVel.Common.dll on Linux.
  */
@@ -79,4 +79,22 @@ void *SetParent(void *child, void *newParent)
     (void)child;
     (void)newParent;
     return NULL;
+}
+
+/* urlmon: the session's user agent is kept for the process; nothing else here reads it. */
+static char sessionUserAgent[512];
+
+int UrlMkSetSessionOption(int option, const char *buffer, int length, int reserved)
+{
+    (void)reserved;
+    if (option == 0x10000001 && buffer != NULL)
+    {
+        if (length < 0 || length >= (int)sizeof(sessionUserAgent))
+        {
+            length = sizeof(sessionUserAgent) - 1;
+        }
+        memcpy(sessionUserAgent, buffer, length);
+        sessionUserAgent[length] = 0;
+    }
+    return 0;
 }
