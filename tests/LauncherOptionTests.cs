@@ -31,7 +31,7 @@ namespace EvdeVel.Tests
         public void ConfigIsLoadedAndClientIdKeptAcrossSaves()
         {
             string folder = TestFolder.Create();
-            string configFile = Path.Combine(folder, Constants.XML_CONFIG_FILENAME);
+            string configFile = Path.Combine(folder, Common.Constants.XML_CONFIG_FILENAME);
             File.WriteAllText(configFile, CONFIG);
 
             LauncherOption option = LauncherOption.Instance();
@@ -60,8 +60,8 @@ namespace EvdeVel.Tests
             string folder = TestFolder.Create();
             string configFile = Path.Combine(folder, "FromRegistry.config");
             File.WriteAllText(configFile, CONFIG);
-            RegistryUtility.WriteStringValue(Constants.XML_CONFIG_PATH_REGISTRY_KEY_NAME,
-                Constants.XML_CONFIG_PATH_REGISTRY_VALUE_NAME, configFile);
+            RegistryUtility.WriteStringValue(Common.Constants.XML_CONFIG_PATH_REGISTRY_KEY_NAME,
+                Common.Constants.XML_CONFIG_PATH_REGISTRY_VALUE_NAME, configFile);
             try
             {
                 LauncherOption option = LauncherOption.Instance();
@@ -71,8 +71,8 @@ namespace EvdeVel.Tests
             }
             finally
             {
-                RegistryUtility.WriteStringValue(Constants.XML_CONFIG_PATH_REGISTRY_KEY_NAME,
-                    Constants.XML_CONFIG_PATH_REGISTRY_VALUE_NAME, string.Empty);
+                RegistryUtility.WriteStringValue(Common.Constants.XML_CONFIG_PATH_REGISTRY_KEY_NAME,
+                    Common.Constants.XML_CONFIG_PATH_REGISTRY_VALUE_NAME, string.Empty);
             }
         }
 

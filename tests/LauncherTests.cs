@@ -100,7 +100,7 @@ namespace EvdeVel.Tests
         {
             using (TestServer server = ClassicServer())
             {
-                string folder = DeployClient(Constants.PELROBEX_CLIENT_FILE);
+                string folder = DeployClient(Common.Constants.PELROBEX_CLIENT_FILE);
                 Launcher.Launcher launcher = new Launcher.Launcher();
                 FolderSpiderHost host = new FolderSpiderHost(launcher, folder);
                 launcher.SpiderHost = host;
@@ -120,7 +120,7 @@ namespace EvdeVel.Tests
         {
             using (TestServer server = ClassicServer())
             {
-                string folder = DeployClient(Constants.SA_EXE_FILE);
+                string folder = DeployClient(Common.Constants.SA_EXE_FILE);
                 Launcher.Launcher launcher = new Launcher.Launcher();
                 launcher.SpiderHost = new FolderSpiderHost(launcher, folder);
 
@@ -133,7 +133,7 @@ namespace EvdeVel.Tests
         [Fact]
         public void WrongLaunchDoesNotStartTheClient()
         {
-            string folder = DeployClient(Constants.PELROBEX_CLIENT_FILE);
+            string folder = DeployClient(Common.Constants.PELROBEX_CLIENT_FILE);
             Launcher.Launcher launcher = new Launcher.Launcher { LaunchId = 1 };
             LegacySpider stale = new LegacySpider(2) { DeploymentLocation = folder };
             launcher.OnSpiderReady(stale);

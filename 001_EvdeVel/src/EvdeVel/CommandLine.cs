@@ -10,8 +10,8 @@ namespace EvdeVel
         private const string HELP_FILE = "help.txt";
 
         /// <summary>
-        /// Each flag is checked independently, so one command line can register, unregister and
-        /// print help in a single run, always in that order.
+        /// Each flag is checked independently, so one command line can register, unregister, turn
+        /// the TD links on or off, add a URL and print help in a single run, always in that order.
         /// </summary>
         public static void ExecuteCommand(Argument argument)
         {
@@ -25,6 +25,21 @@ namespace EvdeVel
             if (argument.HasArg(Constants.UNREG_ARG) || argument.HasArg(Constants.SHORT_UNREG_ARG))
             {
                 Unreg(argument.ClientPath, perUser);
+            }
+            if (argument.HasArg(Common.Constants.TDON_ARG))
+            {
+                TurnOnTDLink();
+            }
+            if (argument.HasArg(Common.Constants.TDOFF_ARG))
+            {
+                TurnOffTDLink();
+            }
+            if (argument.HasArg(Common.Constants.ADD_URL_ARG) || argument.HasArg(Common.Constants.SHORT_ADD_URL_ARG))
+            {
+                // The server list lives in Launcher.config: read it before and written after.
+                LauncherOption.Instance().LoadOptions(argument);
+                AddUrl(argument.URL, argument.ClientPath);
+                LauncherOption.Instance().SaveOptionsToConfig();
             }
             if (argument.HasArg(Constants.HELP_ARG) || argument.HasArg(Constants.SHORT_HELP_ARG))
             {

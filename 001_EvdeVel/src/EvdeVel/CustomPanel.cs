@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 
 
-namespace EvdeVel
+namespace EvdeVel.Forms
 {
     /// <summary>
     /// Panel that paints a line along each side of the area being repainted, each side with its own

@@ -20,6 +20,8 @@ namespace EvdeVel
         public MainForm(Launcher.Launcher launcher)
         {
             m_launcher = launcher;
+            // The restart as administrator closes this window.
+            m_launcher.ExitRequested += (sender, e) => Close();
             InitializeComponent();
             m_spiderErrorLabel.Visible = false;
 
@@ -426,7 +428,7 @@ namespace EvdeVel
 
             var option = LauncherOption.Instance();
             var spiderParameters = option.SpiderParameters;
-            m_spider = new LegacySpider();
+            m_spider = new LegacySpider(m_launcher.LaunchId);
             m_spider.Initialize(spiderParameters);
 
             var rawSpiderParameters = spiderParameters.RawParameters;

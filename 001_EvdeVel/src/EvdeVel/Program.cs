@@ -134,7 +134,7 @@ namespace EvdeVel
         private static void Launch(LauncherOption option)
         {
             EvdeVel.Launcher.Launcher launcher = new EvdeVel.Launcher.Launcher();
-            bool success = launcher.ProcessLink(option);
+            bool success = EvdeVel.Launcher.Launcher.ProcessLink(option);
 
             if (!success)
             {
