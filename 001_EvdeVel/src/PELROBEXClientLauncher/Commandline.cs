@@ -144,6 +144,24 @@ namespace PELROBEXClientLauncher
                 Unreg(argument.ClientPath, perUser);
             }
 
+            // tdon, tdoff
+            if (argument.HasArg(EvdeVel.Common.Constants.TDON_ARG))
+            {
+                TurnOnTDLink();
+            }
+            if (argument.HasArg(EvdeVel.Common.Constants.TDOFF_ARG))
+            {
+                TurnOffTDLink();
+            }
+
+            // addurl: the server list lives in Launcher.config, read before and written after
+            if (argument.HasArg(EvdeVel.Common.Constants.ADD_URL_ARG) || argument.HasArg(EvdeVel.Common.Constants.SHORT_ADD_URL_ARG))
+            {
+                LauncherOption.Instance().LoadOptions(argument);
+                AddUrl(argument.URL, argument.ClientPath);
+                LauncherOption.Instance().SaveOptionsToConfig();
+            }
+
             // help
             if (argument.HasArg(Constants.HELP_ARG) || argument.HasArg(Constants.SHORT_HELP_ARG))
             {
