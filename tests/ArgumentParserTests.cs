@@ -5,7 +5,7 @@ namespace EvdeVel.Tests
 {
     public class ArgumentParserTests
     {
-        private static Argument Parse(params string[] args)
+        internal static Argument Parse(params string[] args)
         {
             Argument argument;
             Assert.True(new ArgumentParser().ParseArgument(args, out argument));

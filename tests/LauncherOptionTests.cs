@@ -20,13 +20,6 @@ namespace EvdeVel.Tests
   </Urls>
 </Configuration>";
 
-        private static Argument Arguments(params string[] args)
-        {
-            Argument argument;
-            Assert.True(new ArgumentParser().ParseArgument(args, out argument));
-            return argument;
-        }
-
         [Fact]
         public void ConfigIsLoadedAndClientIdKeptAcrossSaves()
         {
@@ -35,7 +28,7 @@ namespace EvdeVel.Tests
             File.WriteAllText(configFile, CONFIG);
 
             LauncherOption option = LauncherOption.Instance();
-            option.LoadOptions(Arguments("-configpath=" + folder));
+            option.LoadOptions(ArgumentParserTests.Parse("-configpath=" + folder));
 
             Assert.Equal(configFile, option.ConfigFile);
             Assert.False(option.NoConfig);
@@ -49,7 +42,7 @@ namespace EvdeVel.Tests
             Assert.False(string.IsNullOrEmpty(clientId));
             Assert.Equal(2, XDocument.Load(configFile).Descendants("Url").Count());
 
-            option.LoadOptions(Arguments("-configpath=" + folder));
+            option.LoadOptions(ArgumentParserTests.Parse("-configpath=" + folder));
             option.SaveOptionsToConfig();
             Assert.Equal(clientId, (string)XDocument.Load(configFile).Descendants("ClientId").Single());
         }
@@ -65,7 +58,7 @@ namespace EvdeVel.Tests
             try
             {
                 LauncherOption option = LauncherOption.Instance();
-                option.LoadOptions(Arguments("-url=http://alm.example.com:8080/qcbin"));
+                option.LoadOptions(ArgumentParserTests.Parse("-url=http://alm.example.com:8080/qcbin"));
                 Assert.Equal(configFile, option.ConfigFile);
                 Assert.Equal("http://alm.example.com:8080/qcbin", option.DefaultUrl);
             }
@@ -80,7 +73,7 @@ namespace EvdeVel.Tests
         public void ReadonlyReadsNoConfig()
         {
             LauncherOption option = LauncherOption.Instance();
-            option.LoadOptions(Arguments("-readonly"));
+            option.LoadOptions(ArgumentParserTests.Parse("-readonly"));
             Assert.True(option.NoConfig);
             Assert.Equal(string.Empty, option.ConfigFile);
         }

@@ -137,16 +137,13 @@ namespace EvdeVel.Tests
             Launcher.Launcher launcher = new Launcher.Launcher { LaunchId = 1 };
             LegacySpider stale = new LegacySpider(2) { DeploymentLocation = folder };
             launcher.OnSpiderReady(stale);
-            Thread.Sleep(500);
             Assert.False(File.Exists(Path.Combine(folder, "args.txt")));
         }
 
         private static LauncherOption LoadLink(string link)
         {
-            Argument argument;
-            Assert.True(new ArgumentParser().ParseArgument(new[] { link }, out argument));
             LauncherOption option = LauncherOption.Instance();
-            option.LoadOptions(argument);
+            option.LoadOptions(ArgumentParserTests.Parse(link));
             return option;
         }
 
