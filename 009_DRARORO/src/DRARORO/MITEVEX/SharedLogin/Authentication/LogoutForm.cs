@@ -116,8 +116,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         #region overrides
 
         /// <summary>
-        /// The nested finally blocks still release parentForm_ and the base form if
-        /// components.Dispose throws. The finalizer path releases neither.
+        /// The finally block still releases the base form if components.Dispose throws.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose(bool disposing)
