@@ -10,11 +10,11 @@ namespace Microsoft.WinAny.Interop
 {
     public class DynamicNativeLibrary
     {
-        private readonly byte[] m_image;
-
+        /// <summary>
+        /// The image is not loaded: no PE image loads here.
+        /// </summary>
         public DynamicNativeLibrary(byte[] image)
         {
-            m_image = image;
         }
 
         public Delegate GetDelegateForFunction(string functionName, Type delegateType)
