@@ -65,10 +65,16 @@ namespace EvdeVel.Spider
             Shell32.Folder srcFiles = (Shell32.Folder)srcFolder;
             Shell32.Folder destination = (Shell32.Folder)desFolder;
 
-            // CopyHere may return before the copy finishes.
+            // CopyHere may return before the copy finishes, so wait until every item is there.
+            int itemCount = 0;
             foreach (var file in srcFiles.Items())
             {
                 destination.CopyHere(file, UseYesForAll);
+                itemCount++;
+            }
+            while (Directory.GetFileSystemEntries(extractDir).Length < itemCount)
+            {
+                System.Threading.Thread.Sleep(100);
             }
 
             DirectoryInfo parentDir = new DirectoryInfo(extractDir);
@@ -88,9 +94,9 @@ namespace EvdeVel.Spider
                 File.Move(fileInfo.FullName, destFilePath);
             }
 
-            // Delete() without recursion throws if the temporary folder still holds anything, such
-            // as subfolders the shell copied out of the archive.
-            parentDir.Delete();
+            // Deletes the temporary folder with anything left in it, such as subfolders the shell
+            // copied out of the archive.
+            parentDir.Delete(true);
 
             // Holds the name of the last file moved, in the order GetFiles returned them. If the
             // archive yields no top-level files, this is String.Empty.

@@ -467,6 +467,8 @@ namespace EvdeVel.Spider
                     StatusChanged(this, new StatusEventArgs(ex.Message));
                 }
                 this.DownloadResult = false;
+                HttpHelper.DownloadProgress -= HttpHelper_DownloadProgress;
+                HttpHelper.DownloadDataCompleted -= HttpHelper_DownloadDataCompleted;
                 return string.Empty;
             }
 

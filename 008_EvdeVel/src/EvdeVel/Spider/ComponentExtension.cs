@@ -1,6 +1,7 @@
 using EvdeVel.Common;
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace EvdeVel.Spider
@@ -160,11 +161,11 @@ namespace EvdeVel.Spider
                 string args;
                 if (register)
                 {
-                    args = string.Format("/codebase /silent {0}", c.FullPathFileName);
+                    args = string.Format("/codebase /silent \"{0}\"", c.FullPathFileName);
                 }
                 else
                 {
-                    args = string.Format("/unregister {0}", c.FullPathFileName);
+                    args = string.Format("/unregister \"{0}\"", c.FullPathFileName);
                 }
                 Logger.Log(string.Format("Registering .NET library: {0}, commandline: {1}", c.FullPathFileName, args));
 
@@ -262,7 +263,7 @@ namespace EvdeVel.Spider
 
         internal static void SetupCab(this Component c)
         {
-            var inf = Path.GetFileNameWithoutExtension(c.FullPathFileName) + ".inf";
+            var inf = Path.ChangeExtension(c.FullPathFileName, ".inf");
             if (File.Exists(inf))
             {
                 var args = string.Format("setupapi.dll, InstallHinfSection DefaultInstall 132 \"{0}\"", inf);
@@ -274,19 +275,19 @@ namespace EvdeVel.Spider
         internal static void SetupMsi(this Component c)
         {
             var fullPath = Path.Combine(Environment.SystemDirectory, "msiexec.exe");
-            var args = string.Format("{0} {1}", Environment.SystemDirectory, c.FullPathFileName);
+            var args = string.Format("/i \"{0}\"", c.FullPathFileName);
             Logger.Log(string.Format("{0}, commandline{1}", fullPath, args));
             Utility.RunExeAndWait(fullPath, c.FullPath, args, int.MaxValue);
         }
 
         internal static void SetupInf(this Component c)
         {
-            var inf = new IniFile(c.Name);
+            var inf = new IniFile(c.FullPathFileName);
             foreach (var section in inf.Sections)
             {
-                foreach (var item in section.Data)
+                foreach (var item in section.Data.ToList())
                 {
-                    var value = item.Value.Replace("%URL%", ServerUrl);
+                    section.SetValue(item.Key, item.Value.Replace("%URL%", ServerUrl));
                 }
             }
             inf.Close();

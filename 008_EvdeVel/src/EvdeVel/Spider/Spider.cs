@@ -194,7 +194,7 @@ namespace EvdeVel.Spider
             }
             if (ContinueProcess)
             {
-                VerifySignature(components);
+                ContinueProcess = VerifySignature(components);
             }
             if (ContinueProcess && ShouldRegister)
             {
@@ -340,17 +340,17 @@ namespace EvdeVel.Spider
                 //for MSI only
                 if (!MsiDeployment)
                 {
-                    result = value.Replace("%URL%", ServerUrl);
+                    result = result.Replace("%URL%", ServerUrl);
                 }
                 else
                 {
-                    result = value.Replace("%URL%", ClientPath);
+                    result = result.Replace("%URL%", ClientPath);
                 }
             }
 
             if (value.Contains("%QC%"))
             {
-                result = value.Replace("%QC%", Environment.GetEnvironmentVariable("QC"));
+                result = result.Replace("%QC%", Environment.GetEnvironmentVariable("QC"));
             }
 
             //
@@ -358,32 +358,32 @@ namespace EvdeVel.Spider
             //
             if (value.Contains("%WindowsDir%"))
             {
-                result = value.Replace("%WindowsDir%", Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+                result = result.Replace("%WindowsDir%", Environment.GetFolderPath(Environment.SpecialFolder.Windows));
             }
 
             if (value.Contains("%SystemDir%"))
             {
-                result = value.Replace("%SystemDir%", Environment.GetFolderPath(Environment.SpecialFolder.System));
+                result = result.Replace("%SystemDir%", Environment.GetFolderPath(Environment.SpecialFolder.System));
             }
 
             if (value.Contains("%ProgramDir%"))
             {
-                result = value.Replace("%ProgramDir%", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
+                result = result.Replace("%ProgramDir%", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
             }
 
             if (value.Contains("%CommonDir%"))
             {
-                result = value.Replace("%CommonDir%", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles));
+                result = result.Replace("%CommonDir%", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles));
             }
 
             if (value.Contains("%TempDir%"))
             {
-                result = value.Replace("%TempDir%", Utility.TrimPathEnding(Path.GetTempPath()));
+                result = result.Replace("%TempDir%", Utility.TrimPathEnding(Path.GetTempPath()));
             }
 
             if (value.Contains("%AdditionalParams%"))
             {
-                result = value.Replace("%AdditionalParams%", Parameters.AdditionalParams);
+                result = result.Replace("%AdditionalParams%", Parameters.AdditionalParams);
             }
 
             return result;
@@ -413,22 +413,22 @@ namespace EvdeVel.Spider
 
             if (input.Contains("%URL%"))
             {
-                result = input.Replace("%URL%", this.ServerUrl);
+                result = result.Replace("%URL%", this.ServerUrl);
             }
 
             if (input.Contains("%FULLURL%"))
             {
-                result = input.Replace("%FULLURL%", Parameters.SetupFile);
+                result = result.Replace("%FULLURL%", Parameters.SetupFile);
             }
 
             if (input.Contains("%TdRoot%"))
             {
-                result = input.Replace("%TdRoot%", Parameters.TDRootURL);
+                result = result.Replace("%TdRoot%", Parameters.TDRootURL);
             }
 
             if (input.Contains("%AdditionalParams%"))
             {
-                result = input.Replace("%AdditionalParams%", Parameters.AdditionalParams);
+                result = result.Replace("%AdditionalParams%", Parameters.AdditionalParams);
             }
 
             if (!string.IsNullOrEmpty(CommonDestaination))
@@ -461,9 +461,9 @@ namespace EvdeVel.Spider
         private bool CheckPrerequisite(IList<Component> components, bool prompt)
         {
             //User can force to skip this step
-            if (Parameters.SkipPreReqCheck.HasValue) 
+            if (Parameters.SkipPreReqCheck.GetValueOrDefault())
             {
-                return Parameters.SkipPreReqCheck.Value;
+                return true;
             }
 
             foreach (Component component in components)
@@ -601,7 +601,7 @@ namespace EvdeVel.Spider
             return true;
         }
 
-        void VerifySignature(IList<Component> components, bool cancelCRLCheck = true)
+        bool VerifySignature(IList<Component> components, bool cancelCRLCheck = true)
         {
             bool success = false;
             foreach (Component component in components)
@@ -612,19 +612,29 @@ namespace EvdeVel.Spider
                     {
                         success = VerifySigature(component.FullPathFileName, cancelCRLCheck);
                         Logger.Log(String.Format("Verify digital signature {0} {1}", component.FullPathFileName, success));
+                        if (!success)
+                        {
+                            return false;
+                        }
                     }
 
                     if (component.IsCab)
                     {
                         success = VerifySigatureForCab(component.FullPathFileName, cancelCRLCheck);
                         Logger.Log(String.Format("Verify digital signature {0} {1}", component.FullPathFileName, success));
+                        if (!success)
+                        {
+                            return false;
+                        }
                     }
                 }
                 catch (Exception ex)
                 {
                     Logger.Log(String.Format("cannot verify signature for {0}, reason: {1}", component.Name, ex.Message));
+                    return false;
                 }
             }
+            return true;
         }
 
         bool VerifySigatureForCab(string fileName, bool validateCertificate = true)
@@ -677,8 +687,9 @@ namespace EvdeVel.Spider
                 if (IsMFProduct(collection))
                 {
                     Logger.Log("Completed.Certificate is valid.Certificate issued to Northwind");
+                    return true;
                 }
-                return true;
+                return false;
             }
             catch (Exception)
             {
@@ -740,7 +751,7 @@ namespace EvdeVel.Spider
             bool isSigned = false;
             if (cert != null)
             {
-                switch (cert.SubjectName.Name)
+                switch (cert.GetNameInfo(X509NameType.SimpleName, false))
                 {
                     case "Mercury Interactive Corporation":
                         isSigned = true;
