@@ -38,11 +38,11 @@ namespace EvdeVel.Forms
             base.OnPaint(e);
 
             // Pens are created on every paint with the current widths, so changes show on the next
-            // repaint.
-            Pen l = new Pen(new System.Drawing.SolidBrush(m_borderColor), m_leftBorderWidth);
-            Pen r = new Pen(new System.Drawing.SolidBrush(m_borderColor), m_rightBorderWidth);
-            Pen t = new Pen(new System.Drawing.SolidBrush(m_borderColor), m_topBorderWidth);
-            Pen b = new Pen(new System.Drawing.SolidBrush(m_borderColor), m_bottomBorderWidth);
+            // repaint; they are disposed at the end of it.
+            Pen l = new Pen(m_borderColor, m_leftBorderWidth);
+            Pen r = new Pen(m_borderColor, m_rightBorderWidth);
+            Pen t = new Pen(m_borderColor, m_topBorderWidth);
+            Pen b = new Pen(m_borderColor, m_bottomBorderWidth);
 
             // A width of 0 skips that side. Negative widths are not filtered out here.
             if (m_leftBorderWidth != 0)
@@ -67,17 +67,22 @@ namespace EvdeVel.Forms
             {
                 e.Graphics.DrawLine(
                     r,
-                    new Point(e.ClipRectangle.Right, e.ClipRectangle.Top),
-                    new Point(e.ClipRectangle.Right, e.ClipRectangle.Bottom));
+                    new Point(e.ClipRectangle.Right - 1, e.ClipRectangle.Top),
+                    new Point(e.ClipRectangle.Right - 1, e.ClipRectangle.Bottom));
             }
 
             if (m_bottomBorderWidth != 0)
             {
                 e.Graphics.DrawLine(
                     b,
-                    new Point(e.ClipRectangle.Left, e.ClipRectangle.Bottom),
-                    new Point(e.ClipRectangle.Right, e.ClipRectangle.Bottom));
+                    new Point(e.ClipRectangle.Left, e.ClipRectangle.Bottom - 1),
+                    new Point(e.ClipRectangle.Right, e.ClipRectangle.Bottom - 1));
             }
+
+            l.Dispose();
+            r.Dispose();
+            t.Dispose();
+            b.Dispose();
         }
 
         public Color BorderColor

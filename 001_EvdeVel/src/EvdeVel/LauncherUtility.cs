@@ -41,6 +41,7 @@ namespace EvdeVel
                 IntPtr desktopDc = NativeMethods.CreateDC(deviceName, null, null, IntPtr.Zero);
                 int logicalScreenHeight = NativeMethods.GetDeviceCaps(desktopDc, 10);  //VERTRES
                 int physicalScreenHeight = NativeMethods.GetDeviceCaps(desktopDc, 117);
+                NativeMethods.DeleteDC(desktopDc);
                 // Example: with a physical height twice the logical one the factor is 2.0, so a
                 // 1920-wide bounds counts as 3840. Any exception falls back to 1.0.
                 float scalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;

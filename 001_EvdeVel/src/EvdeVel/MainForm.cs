@@ -477,9 +477,12 @@ namespace EvdeVel
             }
             catch (Exception e)
             {
-                // Start failures are only logged. The panel stays in Loading with no further
-                // notice.
+                // A start failure is shown and ends the run as a spider failure does, so the URL
+                // can be picked again.
                 Logger.LogFormat("Error occurred when starting Spidr host: {0}", e.Message);
+                CanLaunch = false;
+                MessageForm.Show(e.Message);
+                UpdateSpiderPanel(FormState.SpiderFailure);
             }
         }
 
@@ -555,6 +558,7 @@ namespace EvdeVel
                 m_pipeServer.Close();
                 m_pipeServer = null;
             }
+            m_outPipeMessages.Clear();
         }
 
         private void PostPipeMessage(string message)
@@ -575,7 +579,14 @@ namespace EvdeVel
                 var d = new SafeCallDelegate(OnPipeIncomingMessageReadyImp);
                 if (!IsDisposed)
                 {
-                    Invoke(d, new[] { sender, e });
+                    try
+                    {
+                        Invoke(d, new[] { sender, e });
+                    }
+                    catch (InvalidOperationException) when (IsDisposed || !IsHandleCreated)
+                    {
+                        // The form was disposed between the check and the call.
+                    }
                 }
             }
             else

@@ -144,14 +144,17 @@ namespace EvdeVel
             try
             {
                 // Blocks until the main form closes. Exit then frees the console, saves the
-                // options and closes the logger.
+                // options and closes the logger, also when the form fails.
                 Application.Run(new MainForm(launcher));
-                Exit();
             }
             catch (Exception e)
             {
                 NativeMethods.OutputDebugStringA(string.Format("Exception occurred: {0}", e.Message));
                 Logger.LogFormat("Exception occurred: {0}", e.Message);
+            }
+            finally
+            {
+                Exit();
             }
         }
 

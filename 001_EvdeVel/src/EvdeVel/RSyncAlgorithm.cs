@@ -276,6 +276,7 @@ namespace EvdeVel
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                throw;
             }
         }
 
@@ -297,9 +298,8 @@ namespace EvdeVel
                 var diffFs_Buffer = await ReadFileAllBytes(diffFs, cancellationToken);
                 var diffBytes = diffFs_Buffer;
 
-                // create the stream
-                var newBytes = new byte[targetFs.Length + diffFs.Length];
-                MemoryStream newStream = new MemoryStream(newBytes);
+                // create the stream; it grows when matched blocks repeat past this size
+                MemoryStream newStream = new MemoryStream((int)(targetFs.Length + diffFs.Length));
 
                 long newStreamLength = 0;
                 using (BinaryWriter newStreamWriter = new BinaryWriter(newStream))
@@ -309,7 +309,7 @@ namespace EvdeVel
                     using (BinaryReader diffStreamReader = new BinaryReader(diffStream))
                     {
                         // The header must equal the marker or the whole file is rejected. The
-                        // exception is caught below and logged.
+                        // exception is logged below and passed on.
                         var header = diffStreamReader.ReadString();
                         if (!string.Equals(header, FILE_HEADER_MARKER))
                         {
@@ -368,7 +368,7 @@ namespace EvdeVel
 
                     FileStream newFs = new FileStream(newFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
                     // Only the bytes actually produced are written, not the whole scratch array.
-                    await newFs.WriteAsync(newBytes, 0, (int)newStreamLength);
+                    await newFs.WriteAsync(newStream.GetBuffer(), 0, (int)newStreamLength);
                     newFs.Close();
                 }
 
@@ -380,6 +380,7 @@ namespace EvdeVel
                 NativeMethods.OutputDebugStringA("ApplyDiff error.");
                 NativeMethods.OutputDebugStringA(ex.Message);
                 Logger.LogException(ex);
+                throw;
             }
         }
 
@@ -409,7 +410,7 @@ namespace EvdeVel
                         // A file with no counterpart in the target is stored whole under its name
                         // plus ".new". ApplyDiffs copies it back with that extension stripped.
                         string diffFileName = (Path.Combine(diffDir, sourceName) + NEW_FILE_EXTENSION);
-                        File.Copy(sourceFile, diffFileName);
+                        File.Copy(sourceFile, diffFileName, true);
                         IncCurrentFileCount();
                     }
                     // generate the diff
@@ -441,6 +442,7 @@ namespace EvdeVel
             catch (Exception ex)
             {
                 Utility.WriteConsole(ex.Message);
+                throw;
             }
         }
 
@@ -467,7 +469,7 @@ namespace EvdeVel
                     if (diffFile.EndsWith(NEW_FILE_EXTENSION))
                     {
                         newFileName = Path.Combine(newDir, diffFileNameOnly);
-                        File.Copy(diffFile, newFileName);
+                        File.Copy(diffFile, newFileName, true);
                         IncCurrentFileCount();
                     }
                     // apply the diff
@@ -503,6 +505,7 @@ namespace EvdeVel
             catch (Exception ex)
             {
                 Utility.WriteConsole(ex.Message);
+                throw;
             }
         }
 

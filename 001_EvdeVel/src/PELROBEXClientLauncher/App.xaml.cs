@@ -26,6 +26,7 @@ namespace PELROBEXClientLauncher
             {
                 NativeMethods.OutputDebugStringA(GetString("NETFRAMEWORK47NOTEXIST"));
                 MessageForm.Show(GetString("NETFRAMEWORK47NOTEXIST"), GetString("Error"));
+                Current.Shutdown();
                 return;
             }
 

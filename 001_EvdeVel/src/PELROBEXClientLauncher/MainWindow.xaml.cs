@@ -407,6 +407,7 @@ namespace PELROBEXClientLauncher
 				case MainWindowState.SLMFailure:
 					enableUrlGrid = true;
 					break;
+				case MainWindowState.SpiderError:
 				case MainWindowState.SpiderFailure:
 					enableUrlGrid = true;
 					break;
@@ -458,6 +459,7 @@ namespace PELROBEXClientLauncher
 			catch (Exception exception)
 			{
 				Logger.LogFormat("Error occurred when starting Spidr host: {0}", exception.Message);
+				OnSpiderFailure(exception.Message);
 			}
 		}
 
@@ -558,6 +560,7 @@ namespace PELROBEXClientLauncher
 				m_pipeServer.Close();
 				m_pipeServer = null;
 			}
+			m_outPipeMessages.Clear();
 		}
 
 		/// <summary>

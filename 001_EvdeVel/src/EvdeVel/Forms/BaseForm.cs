@@ -59,9 +59,9 @@ namespace EvdeVel.Forms
         {
             set
             {
-                ShowTitleIcon = false;
-                ShowMinimizeButton = false;
-                ShowCloseButton = false;
+                ShowTitleIcon = !value;
+                ShowMinimizeButton = !value;
+                ShowCloseButton = !value;
             }
         }
 
@@ -78,11 +78,11 @@ namespace EvdeVel.Forms
                 int nX = 0;
                 if (value)
                 {
-                    nX = Location.X + m_iconImagePanel.Width;
+                    nX = m_iconImagePanel.Location.X + m_iconImagePanel.Width;
                 }
                 else
                 {
-                    nX = Location.X;
+                    nX = m_iconImagePanel.Location.X;
                 }
                 m_titleTextPanel.Location = new Point(nX, m_titleTextPanel.Location.Y);
             }

@@ -23,9 +23,11 @@ namespace EvdeVel.Forms
 
         public static void Show(string message)
         {
-            MessageForm form = new MessageForm(message);
-            // Modal: blocks the caller until OK or close; the form is not disposed here.
-            form.ShowDialog();
+            // Modal: blocks the caller until OK or close, then the form is disposed.
+            using (MessageForm form = new MessageForm(message))
+            {
+                form.ShowDialog();
+            }
         }
 
         private void OnOKButtonMouseHover(object sender, EventArgs e)

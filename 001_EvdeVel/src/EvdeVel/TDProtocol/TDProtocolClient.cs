@@ -32,6 +32,7 @@ namespace EvdeVel.TDProtocol
         {
             public TPipeCommand m_command;
             int m_bufferSize;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = DATA_BUFSIZE)]
             byte[] m_buffer;
 
             public TPipeCommBuffer(TPipeCommand command)
