@@ -140,6 +140,25 @@ namespace EvdeVel.Tests
             Assert.False(File.Exists(Path.Combine(folder, "args.txt")));
         }
 
+        [Fact]
+        public void InstallMsiHandsThePackageToTheInstaller()
+        {
+            // Mono's system directory is empty, so the installer is found on the PATH.
+            string installer = DeployClient("msiexec.exe");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", installer + Path.PathSeparator + path);
+            try
+            {
+                string msi = Path.Combine(TestFolder.Create(), "client setup.msi");
+                Assert.True(new Launcher.Launcher().InstallMSI(msi, TestFolder.Create()));
+                Assert.Equal("/i " + msi, WaitForArguments(installer).Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
         private static LauncherOption LoadLink(string link)
         {
             LauncherOption option = LauncherOption.Instance();

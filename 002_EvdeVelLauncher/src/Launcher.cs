@@ -279,7 +279,10 @@ namespace EvdeVel.Launcher
         #region install msi and launch
         public bool LaunchMSI(string msi, string url, string clientPath)
         {
-            InstallMSI(msi, clientPath);
+            if (!InstallMSI(msi, clientPath))
+            {
+                return false;
+            }
 
             return DoLaunch(url);
         }
@@ -304,7 +307,7 @@ namespace EvdeVel.Launcher
             try
             {
                 string exe = Path.Combine(Environment.SystemDirectory, "msiexec.exe");
-                string command = string.Format("{0} {1}", Environment.SystemDirectory, msi);
+                string command = string.Format("/i \"{0}\"", msi);
                 Logger.Log(string.Format("{0}, commandline{1}", exe, command));
                 int result = Utility.RunExeAndWait(exe, clientPath, command, int.MaxValue);
                 Logger.Log(string.Format("msiexec result {0}", result));
