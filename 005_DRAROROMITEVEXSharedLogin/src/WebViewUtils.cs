@@ -94,8 +94,8 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
             // temp path belongs to the process user, so the user-name segment is swapped for the
             // signed-in user. For example, C:\Users\svc\AppData\Local\Temp\ with login user alice
             // becomes C:\Users\alice\AppData\Local\Temp\. Replace changes every occurrence of the
-            // name in the path.
-            if (loginUser != Environment.UserName && tempPath.Contains(@"\" + Environment.UserName + @"\"))
+            // name in the path. An empty login user (the query failed) keeps the path as it is.
+            if (!string.IsNullOrEmpty(loginUser) && loginUser != Environment.UserName && tempPath.Contains(@"\" + Environment.UserName + @"\"))
             {
                 tempPath = tempPath.Replace(Environment.UserName, loginUser);
             }
@@ -176,7 +176,7 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
             // In Azure account mode WebView2 signs in with the account the user is signed in to
             // Windows with.
             var options = new CoreWebView2EnvironmentOptions { AllowSingleSignOnUsingOSPrimaryAccount = azureAccountMode };
-            var env = await CoreWebView2Environment.CreateAsync(null, folder, options).ConfigureAwait(false);
+            var env = await CoreWebView2Environment.CreateAsync(null, folder, options);
             await webView.EnsureCoreWebView2Async(env);
         }
 
@@ -189,6 +189,20 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
                 // deleting the folder.
                 m_EdgeProcId = (int)webView.CoreWebView2.BrowserProcessId;
                 string folder = webView.CoreWebView2.Environment.UserDataFolder;
+                if (deleteUDF)
+                {
+                    try
+                    {
+                        // Clears the profile's data while the control still holds it, since
+                        // disposing the control ends the profile.
+                        await webView.CoreWebView2.Profile.ClearBrowsingDataAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.WriteLine(string.Format("SLM: ClearWebViewProfile, can't clear browsing data, {0}", ex.Message));
+                    }
+                }
+
                 if (!webView.IsDisposed)
                 {
                     webView.Dispose();
@@ -198,9 +212,6 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
                 {
                     try
                     {
-                        //remove the current edge's profile's data
-                        await webView.CoreWebView2.Profile.ClearBrowsingDataAsync();
-
                         // A 200 ms pause comes before the folder is deleted.
                         System.Threading.Thread.Sleep(200);
 
