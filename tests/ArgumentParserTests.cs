@@ -63,6 +63,11 @@ namespace EvdeVel.Tests
             Assert.Equal("c:\\client", argument.ClientPath);
 
             Assert.True(Parse("-reg").IsCommand);
+
+            // A repeated url, a query key that repeats one and a token without a name are ignored.
+            argument = Parse("-url=http://alm.example.com/qcbin?url=x&flag&mode=1", "-url=http://other.example.com/qcbin");
+            Assert.StartsWith("http://alm.example.com/qcbin", argument.URL);
+            Assert.Equal("1", argument.GetArg("mode"));
         }
 
         [Fact]

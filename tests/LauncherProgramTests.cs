@@ -91,6 +91,24 @@ namespace EvdeVel.Tests
         {
             Assert.Contains("The TD links are turned on.", Run("-tdon"));
             Assert.Contains("The TD links are turned off.", Run("-tdoff"));
+
+            // In one process: turn-off keeps the launcher where no handler was kept, and gives
+            // back the handler that turn-on replaced. The key stays open: under Mono, closing one
+            // handle of a key ends the others, such as those the launcher holds, so only the TD
+            // key is checked.
+            RegistryUtility.TurnOnTDLink();
+            RegistryKey td = Registry.CurrentUser.OpenSubKey(@"Software\Classes\TD\shell\open\command", true);
+            string launcher = Folder + @"\PELROBEXClientLauncher.exe ""%1""";
+            string handler = @"C:\client\TdComandProtocol.exe ""%1""";
+            td.DeleteValue("PELROBEXClientLauncherBackup", false);
+            RegistryUtility.TurnOffTDLink();
+            Assert.Equal(launcher, td.GetValue(string.Empty));
+            td.SetValue(string.Empty, handler);
+            RegistryUtility.TurnOnTDLink();
+            Assert.Equal(launcher, td.GetValue(string.Empty));
+            RegistryUtility.TurnOffTDLink();
+            Assert.Equal(handler, td.GetValue(string.Empty));
+            RegistryUtility.TurnOnTDLink();
         }
 
         [Fact]

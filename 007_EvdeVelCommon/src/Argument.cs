@@ -44,10 +44,9 @@ namespace EvdeVel.Common
         }
 
         /// <summary>
-        /// This constructor skips the default one, so when url is null or empty m_args stays null
-        /// and the lookups below will throw.
+        /// Starts from the default constructor, so a null or empty url leaves no arguments.
         /// </summary>
-        public Argument(string url)
+        public Argument(string url) : this()
         {
             this.Initialize(url);
         }
@@ -78,11 +77,16 @@ namespace EvdeVel.Common
                             return false;
                         }
 
+                        // A repeated url switch is only logged, like other duplicates.
+                        if (m_args.ContainsKey("url"))
+                        {
+                            Logger.LogFormat("duplicate arg name found {0}", arg.Name);
+                            continue;
+                        }
+
                         string legacyUrl = Utility.ConvertLegacyUrl(arg.Value);
 
-                        // The url's own query parameters are added as separate arguments as well,
-                        // and Dictionary.Add throws if one of them repeats a name that is already
-                        // present.
+                        // The url's own query parameters are added as separate arguments as well.
                         m_args.Add("url", legacyUrl);
                         AddQueryStringArg(legacyUrl);
                         continue;
@@ -173,9 +177,12 @@ namespace EvdeVel.Common
             NameValueCollection queryString = HttpUtility.ParseQueryString(Utility.GetQueryStringFromUrl(url));
             foreach (string key in queryString.Keys)
             {
-                // Add throws if a query key is already present. ParseQueryString returns one
-                // comma-joined value for a repeated key.
-                m_args.Add(key, queryString[key]);
+                // A token without '=' has no name and is skipped, and a name already present keeps
+                // its value. ParseQueryString returns one comma-joined value for a repeated key.
+                if (key != null && !m_args.ContainsKey(key))
+                {
+                    m_args.Add(key, queryString[key]);
+                }
             }
         }
 

@@ -13,7 +13,7 @@ namespace EvdeVel.Common
         /// <summary>
         /// Cache of the writable per-user open-command keys for TDS, TD and TestDirector, filled
         /// once by the static constructor. An entry holds null when that protocol key did not exist
-        /// at the time of opening.
+        /// at the time of opening, until TurnOnOneTDLink creates it.
         /// </summary>
         static Dictionary<string, RegistryKey> m_tdRegistryKeys = new Dictionary<string, RegistryKey>();
 
@@ -116,7 +116,8 @@ namespace EvdeVel.Common
         static bool OpenTdRegistryKeys()
         {
             // The keys are opened only once per process. Later calls return true without
-            // reopening, so a key created afterwards is not picked up by this dictionary.
+            // reopening; a key created afterwards joins the dictionary only when TurnOnOneTDLink
+            // creates it.
             if (m_tdRegistryKeys.Count > 0)
             {
                 return true;
@@ -232,7 +233,7 @@ namespace EvdeVel.Common
 
             if (_isEnabledPelrobexClientLauncherTDLink)
             {
-                foreach (var keyValue in m_tdRegistryKeys.Where(kv=> kv.Key != enabledTDkeyName))
+                foreach (var keyValue in m_tdRegistryKeys.Where(kv=> kv.Key != enabledTDkeyName).ToList())
                 {
                     string keyShortName = keyValue.Key;
                     RegistryKey key = keyValue.Value;
@@ -267,10 +268,13 @@ namespace EvdeVel.Common
                         string backupValue = RegistryMethods.GetBackupValue(key);
                         Logger.Log(string.Format("set {0} key:{1}'s backup value:{2} to its default value",
                             keyName, key.Name, backupValue), LogLevel.Debug);
-                        // The backup is written back as the default even when it is empty. It is
-                        // deleted only when both values are non-empty and the current default is
-                        // the launcher. A key with no backup still gets an empty default.
-                        RegistryMethods.SetDefaultValue(key, backupValue);
+                        // The backup is written back as the default; a key with no backup keeps
+                        // its handler. The backup is deleted only when both values are non-empty
+                        // and the current default is the launcher.
+                        if (!string.IsNullOrEmpty(backupValue))
+                        {
+                            RegistryMethods.SetDefaultValue(key, backupValue);
+                        }
 
                         if (!string.IsNullOrEmpty(backupValue)
                             && !string.IsNullOrEmpty(defaultValue)
@@ -301,7 +305,7 @@ namespace EvdeVel.Common
             Logger.Log("Turn On TDlink.", LogLevel.Debug);
 
             bool isSucceed = true;
-            foreach (var keyValue in m_tdRegistryKeys)
+            foreach (var keyValue in m_tdRegistryKeys.ToList())
             {
                 RegistryKey key = keyValue.Value;
                 string keyName = keyValue.Key;
@@ -334,8 +338,8 @@ namespace EvdeVel.Common
             RegistryKey createdKey = null;
             if (tdKey == null)
             {
-                // This creates the protocol root key Software\Classes\<name>, not its
-                // shell\open\command subkey. The root key is what SetTDValue then writes its
+                // This creates the protocol root key Software\Classes\<name> with its
+                // shell\open\command subkey. The command key is what SetTDValue then writes its
                 // default into.
                 isSucceed = CreateUrlProtocolKey(tdName, out createdKey);
             }
@@ -345,7 +349,10 @@ namespace EvdeVel.Common
                 if (createdKey != null)
                 {
                     Logger.Log(string.Format("Created TD Key {0}", createdKey.Name));
-                    tdKey = createdKey;
+                    // The new command key joins the cache, so turning the link off finds it.
+                    tdKey = createdKey.OpenSubKey(@"shell\open\command", true);
+                    createdKey.Close();
+                    m_tdRegistryKeys[tdName] = tdKey;
                 }
 
                 isSucceed = SetTDValue(tdKey);
