@@ -12,6 +12,8 @@ namespace EvdeVel.Tests
 <Configuration>
   <Options>
     <DefaultServerUrl>http://alm.example.com:8080/qcbin</DefaultServerUrl>
+    <DefaultClientPath>c:\clients</DefaultClientPath>
+    <UseLegacySpider>true</UseLegacySpider>
     <Log><DisableLog>true</DisableLog><LogLevel>Warning|Error</LogLevel></Log>
   </Options>
   <Urls>
@@ -41,10 +43,14 @@ namespace EvdeVel.Tests
             string clientId = (string)XDocument.Load(configFile).Descendants("ClientId").Single();
             Assert.False(string.IsNullOrEmpty(clientId));
             Assert.Equal(2, XDocument.Load(configFile).Descendants("Url").Count());
+            // Settings read from the file are written back.
+            Assert.Equal("c:\\clients", (string)XDocument.Load(configFile).Descendants("DefaultClientPath").Single());
+            Assert.True((bool)XDocument.Load(configFile).Descendants("UseLegacySpider").Single());
 
             option.LoadOptions(ArgumentParserTests.Parse("-configpath=" + folder));
             option.SaveOptionsToConfig();
             Assert.Equal(clientId, (string)XDocument.Load(configFile).Descendants("ClientId").Single());
+            Assert.Equal(clientId, option.ClientId);
         }
 
         [Fact]

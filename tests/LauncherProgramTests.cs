@@ -84,6 +84,12 @@ namespace EvdeVel.Tests
             Assert.Contains("were not registered", Run("-unreg", "-clientpath=" + client));
 
             Assert.Contains("Registering the client components for the current user failed", Run("-r", "-clientpath=" + TestFolder.Create()));
+
+            // Files that are there but do not load are not registered either.
+            string broken = TestFolder.Create();
+            File.WriteAllText(Path.Combine(broken, Common.Constants.OTA_CLIENT), "not a library");
+            File.WriteAllText(Path.Combine(broken, Common.Constants.WEB_CLIENT), "not a library");
+            Assert.Contains("Registering the client components for the current user failed", Run("-r", "-clientpath=" + broken));
         }
 
         [Fact]

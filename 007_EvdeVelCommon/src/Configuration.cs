@@ -272,7 +272,7 @@ namespace EvdeVel.Common
 						}
 						else
 						{
-							this.LogFile = Logger.DefaultLogFile;
+							this.LocalLogFile = string.Empty;
 						}
 
 						value = GetElementValue(logOptionElement.Element(LOG_LEVEL), out exist);
@@ -446,6 +446,11 @@ namespace EvdeVel.Common
 					new XElement("Configuration",
 						new XElement("Options",
 							new XElement("EnableGdiScalingForPELROBEXClient", this.EnablePELROBEXClientGdiScaling),
+							string.IsNullOrEmpty(m_defaultClientPath) ? null : new XElement("DefaultClientPath", m_defaultClientPath),
+							string.IsNullOrEmpty(this.RequestTimeout) ? null : new XElement("RequestTimeout", this.RequestTimeout),
+							new XElement("UseLegacySpider", this.UseLegacySpider),
+							new XElement("DisableAutoUpdate", this.DisableAutoUpdate),
+							new XElement("TurnOnTDLink", this.TurnOnTDLink),
 							new XElement("LastVisitUrl", this.LastVisitUrl),
 							new XElement("ClientId", this.ClientId),
 							new XElement("UseLauncherDownload", this.UseLauncherDownload),

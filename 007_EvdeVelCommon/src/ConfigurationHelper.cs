@@ -71,7 +71,7 @@ namespace EvdeVel.Common
 
             string trimmedPath = Path.Combine(Registry.CurrentUser.Name, path);
 
-            // The key opened here is never disposed.
+            // The key opened here is closed once the value is written.
             RegistryKey key = Registry.CurrentUser.OpenSubKey(path, true);
             if (key == null)
             {
@@ -94,6 +94,7 @@ namespace EvdeVel.Common
                     key.SetValue(name, value, valueKind);
                 }
             }
+            key.Close();
             return;
         }
 

@@ -47,7 +47,8 @@ namespace EvdeVel.Common
             m_iniFile.EnsureFileExist();
 
             Logger.Log(String.Format("try to publish {0}:{1}", url, clientPath));
-            new ServerInfo(url, clientPath);
+            ServerInfo server = new ServerInfo(url, clientPath);
+            ProcessResult(HttpHelper.GetServerVersion(server.url), server.url, server.clientPath);
         }
 
         /// <summary>

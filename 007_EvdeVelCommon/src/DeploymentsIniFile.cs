@@ -46,10 +46,8 @@ namespace EvdeVel.Common
 
 		public string GetFolderValue(string versionOrName)
 		{
-			// The relative location is joined with the name before environment variables are
-			// expanded, so a value like %VAR% inside versionOrName is expanded as well. The result
-			// stays relative, not rooted in an application data folder.
-			return Environment.ExpandEnvironmentVariables(Path.Combine(DEPLOYMENTS_INI_FILE_LOCATION, versionOrName));
+			// The Folder value stored in the server's section, or an empty string when there is none.
+			return this.IniReadValue(versionOrName, FOLDER_VALUE);
 		}
 
 		/// <summary>

@@ -64,9 +64,9 @@ namespace EvdeVel.Common
 
             if (!string.IsNullOrEmpty(url) && !string.IsNullOrEmpty(file))
             {
+                ApiWebClient client = new ApiWebClient();
                 try
                 {
-                    ApiWebClient client = new ApiWebClient();
                     if (!string.IsNullOrEmpty(m_cookies))
                     {
                         client.Cookies = m_cookies;
@@ -105,6 +105,10 @@ namespace EvdeVel.Common
                     Logger.Log(GetDetailedExceptionMessage(e));
                     return -1;
                 }
+                finally
+                {
+                    client.Dispose();
+                }
             }
             else
             {
@@ -133,9 +137,9 @@ namespace EvdeVel.Common
 
             if (!string.IsNullOrEmpty(url) && !string.IsNullOrEmpty(file))
             {
+                ApiWebClient client = new ApiWebClient();
                 try
                 {
-                    ApiWebClient client = new ApiWebClient();
                     if (!string.IsNullOrEmpty(m_cookies))
                     {
                         client.Cookies = m_cookies;
@@ -157,6 +161,10 @@ namespace EvdeVel.Common
                     Logger.Log(String.Format("Download {0} failed", url));
                     Logger.Log(GetDetailedExceptionMessage(e));
                     return -1;
+                }
+                finally
+                {
+                    client.Dispose();
                 }
             }
             else
@@ -199,7 +207,8 @@ namespace EvdeVel.Common
         /// </summary>
         protected override WebRequest GetWebRequest(Uri address)
         {
-            HttpWebRequest request = base.GetWebRequest(address) as HttpWebRequest;
+            WebRequest baseRequest = base.GetWebRequest(address);
+            HttpWebRequest request = baseRequest as HttpWebRequest;
             if (request != null)
             {
                 WebGateHelper.SetWebGateSettings(request);
@@ -215,7 +224,7 @@ namespace EvdeVel.Common
 
             }
             
-            return (WebRequest)request;
+            return baseRequest;
         }
     }
 }

@@ -44,8 +44,9 @@ namespace EvdeVel.Common
 		private const string LEGACY_PATCHLEVEL = "patchLevel";
 
 		/// <summary>
-		/// One WebClient shared by every caller. WebClient allows only one operation at a time, so
-		/// overlapping downloads through these methods fail with a NotSupportedException.
+		/// One WebClient shared by the download methods. WebClient allows only one operation at a
+		/// time, so overlapping downloads through these methods fail with a NotSupportedException;
+		/// DownloadString uses a client of its own.
 		/// </summary>
 		private static ApiWebClient m_wc;
 
@@ -148,18 +149,27 @@ namespace EvdeVel.Common
 		}
 
 		/// <summary>
-		/// The handler stays attached after the call, so each call adds one more subscriber, and
-		/// earlier handlers also fire for later string downloads.
+		/// The handler is detached when this download completes, so it does not fire for later
+		/// string downloads.
 		/// </summary>
 		public static void DownloadStringAsync(string url, DownloadStringCompletedEventHandler handler, object userToken)
 		{
-			m_wc.DownloadStringCompleted += handler;
+			DownloadStringCompletedEventHandler once = null;
+			once = (sender, e) =>
+			{
+				m_wc.DownloadStringCompleted -= once;
+				handler(sender, e);
+			};
+			m_wc.DownloadStringCompleted += once;
 			m_wc.DownloadStringAsync(new Uri(url), userToken);
 		}
 
 		public static string DownloadString(string url)
 		{
-			return m_wc.DownloadString(new Uri(url));
+			using (ApiWebClient client = new ApiWebClient { Cookies = m_wc.Cookies })
+			{
+				return client.DownloadString(new Uri(url));
+			}
 		}
 
 		private static void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -200,11 +210,15 @@ namespace EvdeVel.Common
 					postStream.Write(bodyData, 0, bodyData.Length);
 					Logger.LogFormat("Sending token: {0} bytes", bodyData.Length);
 				}
+				// The response completes the request; an error status throws and is logged below.
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+				{
+					Logger.LogFormat("Token sent: {0}", response.StatusCode);
+				}
 			}
 			catch (Exception e)
 			{
-				// Failures are only logged; the caller gets no signal. No response is read, so the
-				// server's reply is never checked.
+				// Failures are only logged; the caller gets no signal.
 				Logger.LogFormat("Sending token failed: {0}", e.Message);
 			}
 		}
@@ -281,6 +295,10 @@ namespace EvdeVel.Common
 			}
 			catch (WebException ex)
 			{
+				if (ex.Response != null)
+				{
+					ex.Response.Close();
+				}
 				if (ex.Status == WebExceptionStatus.ProtocolError)
 				{
 					status = true;
@@ -373,9 +391,12 @@ namespace EvdeVel.Common
 			authType = GetAuthType(url, out serverVersion);
 			// Add is safe only because the ContainsKey check above came first on the same key. A
 			// concurrent caller, or GetServerVersion caching this URL between the check and the
-			// Add, makes it throw. Failures are cached too, as -1, so an unreachable server stays
-			// "SSO" for the life of the process.
-			m_serverAuthType.Add(serverUrl, authType);
+			// Add, makes it throw. A failure (-1) is not cached, so a later call asks the server
+			// again.
+			if (authType != INVALID_AUTH_TYPE)
+			{
+				m_serverAuthType.Add(serverUrl, authType);
+			}
 			if (!string.IsNullOrEmpty(serverVersion))
 			{
 				if (!m_serverVersion.ContainsKey(serverUrl))

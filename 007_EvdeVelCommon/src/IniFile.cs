@@ -33,6 +33,7 @@ namespace EvdeVel.Common
 			{
 				return;
 			}
+			m_filePath = fileName;
 			if (!File.Exists(fileName))
 			{
 				return;
@@ -101,7 +102,7 @@ namespace EvdeVel.Common
 			try
 			{
 				string folderName = Path.GetDirectoryName(FilePath);
-				if (!Directory.Exists(folderName))
+				if (!string.IsNullOrEmpty(folderName) && !Directory.Exists(folderName))
 				{
 					Directory.CreateDirectory(folderName);
 				}
@@ -178,9 +179,9 @@ namespace EvdeVel.Common
 		}
 
 		/// <summary>
-		/// Hides object.ToString instead of overriding it. Sections are separated by a blank line.
+		/// The file's text. Sections are separated by a blank line.
 		/// </summary>
-		public string ToString()
+		public override string ToString()
 		{
 			StringBuilder res = new StringBuilder();
 			foreach (Section sec in m_sections)

@@ -355,6 +355,7 @@ namespace EvdeVel.Common
                 {
                     this.Configuration.ClientId = Guid.NewGuid().ToString();
                 }
+                this.ClientId = this.Configuration.ClientId;
 
                 this.LocalLogFile = m_configuration.LocalLogFile;
 

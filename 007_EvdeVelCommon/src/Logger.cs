@@ -153,7 +153,12 @@ namespace EvdeVel.Common
 
                 // The first flush runs 1 second after start, then every m_logInterval
                 // milliseconds. The timer is started even when CreateLogFile fails; FlushLog
-                // returns early until m_isInitialized is true.
+                // returns early until m_isInitialized is true. A timer from an earlier
+                // Initialize is disposed first.
+                if (m_logTimer != null)
+                {
+                    m_logTimer.Dispose();
+                }
                 m_logTimer = new Timer(OnTmerTick, null, 1000, m_logInterval);
 
                 ForceLog("--------------------------------");
@@ -172,14 +177,17 @@ namespace EvdeVel.Common
                 return;
 
             // Flushes the queued entries, appends the whole side file to the main log, closes the
-            // stream and deletes the side file.
-            SaveLogFile(LogFile);
+            // stream and deletes the side file, holding the lock that the timer's flush takes.
+            lock (m_lockObject)
+            {
+                SaveLogFile(LogFile);
+                m_isInitialized = false;
+            }
 
             // These lines are issued after the side file is saved. They go to debug output.
             ForceLog("--------------------------------");
             ForceLog("Log end.");
             ForceLog("--------------------------------");
-            m_isInitialized = false;
         }
 
         public static string RawLogFile
@@ -542,7 +550,7 @@ namespace EvdeVel.Common
 
         public static void LogException(string message, Exception ex)
         {
-            Log(message);
+            Log(message, LogLevel.Error);
             LogException(ex);
         }
 

@@ -730,6 +730,7 @@ namespace EvdeVel.Common
             {
                 uint errorCode = (uint)Marshal.GetLastWin32Error();
                 Logger.LogFormat("LoadLibrary {0} failed with {1:x}", filePath, errorCode);
+                throw new Exception(string.Format("LoadLibrary {0} failed with {1:x}", filePath, errorCode));
             }
         }
 
@@ -778,6 +779,7 @@ namespace EvdeVel.Common
             {
                 uint errorCode = (uint)Marshal.GetLastWin32Error();
                 Logger.LogFormat("LoadLibrary for {0} failed with {1:x}", filePath, errorCode);
+                throw new Exception(string.Format("LoadLibrary for {0} failed with {1:x}", filePath, errorCode));
             }
         }
     }

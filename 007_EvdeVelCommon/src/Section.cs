@@ -61,7 +61,7 @@ namespace EvdeVel.Common
 					{
 						val = line.Substring(posEqual + 1, valLength).Trim();
 					}
-					section.AddValue(key, val);
+					section.SetValue(key, val);
 				}
 			}
 			return true;
@@ -139,10 +139,9 @@ namespace EvdeVel.Common
 		}
 
 		/// <summary>
-		/// This hides object.ToString instead of overriding it, so a call through an object
-		/// reference gives the type name.
+		/// The section as INI text, also when called through an object reference.
 		/// </summary>
-		public string ToString()
+		public override string ToString()
 		{
 			StringBuilder res = new StringBuilder();
 			res.AppendLine("[" + Name + "]");

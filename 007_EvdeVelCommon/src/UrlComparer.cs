@@ -19,11 +19,13 @@ namespace EvdeVel.Common
             string lastVisitUrl = LauncherOption.Instance().LastVisitUrl;
             if (!string.IsNullOrEmpty(lastVisitUrl))
             {
-                if (x.EqualUrl(lastVisitUrl))
+                bool isXLastVisit = x.EqualUrl(lastVisitUrl);
+                bool isYLastVisit = y.EqualUrl(lastVisitUrl);
+                if (isXLastVisit && !isYLastVisit)
                 {
                     return -1;
                 }
-                else if (y.EqualUrl(lastVisitUrl))
+                else if (!isXLastVisit && isYLastVisit)
                 {
                     return 1;
                 }
