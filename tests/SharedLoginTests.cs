@@ -11,14 +11,15 @@ namespace EvdeVel.Tests
     {
         private const string SETTINGS = "<ServerSettings><parameter name=\"authType\" value=\"{0}\"/></ServerSettings>";
 
-        private static bool IsSLMApplicable(Action<HttpListenerContext> settings)
+        private static bool IsSLMApplicable(Action<HttpListenerContext> settings, bool throwing = true)
         {
             using (TestServer server = new TestServer(new Dictionary<string, Action<HttpListenerContext>>
             {
                 { "/qcbin/rest/serversettings", settings }
             }))
             {
-                return new AuthenticationProvider().CreateFormAuthenticator(server.Url + "qcbin").IsSLMApplicable2();
+                FormAuthenticator authenticator = new AuthenticationProvider().CreateFormAuthenticator(server.Url + "qcbin");
+                return throwing ? authenticator.IsSLMApplicable2() : authenticator.IsSLMApplicable();
             }
         }
 
@@ -32,6 +33,31 @@ namespace EvdeVel.Tests
             Assert.True(IsSLMApplicable(TestServer.Reply(401, string.Empty, "WWW-Authenticate", "Basic realm=\"alm\"")));
             Assert.Throws<NotSupportedException>(() =>
                 IsSLMApplicable(TestServer.Reply(401, string.Empty, "WWW-Authenticate", "Negotiate")));
+            // The probe that does not throw answers no.
+            Assert.False(IsSLMApplicable(TestServer.Reply(401, string.Empty, "WWW-Authenticate", "Negotiate"), false));
+        }
+
+        [Fact]
+        public void SsoInitiationCookiesGoBackWhole()
+        {
+            using (TestServer server = new TestServer(new Dictionary<string, Action<HttpListenerContext>>
+            {
+                { "/qcbin/rest/sso/initiations", context =>
+                    {
+                        context.Response.AppendHeader("Set-Cookie", "SESSION=YWJjZA==; Path=/");
+                        context.Response.AppendHeader("Set-Cookie", "XSRF=1");
+                        TestServer.Reply(200, "{\"auth\":{\"initiation-id\":\"init-1\"}}")(context);
+                    }
+                },
+                { "/qcbin/rest/sso/initiations/init-1", TestServer.Reply(200, "{\"auth\":{\"token\":\"t-1\"}}") }
+            }))
+            {
+                PelrobexRestClient client = new PelrobexRestClient(server.Url + "qcbin/");
+                OspAuthEntity started = client.StartSsoInitiation();
+                Assert.Equal("t-1", client.VerifyAuthentication(started).Entity.Token);
+                Assert.Contains("SESSION=YWJjZA==", server.Requests.ToArray()[1]);
+                Assert.Contains("XSRF=1", server.Requests.ToArray()[1]);
+            }
         }
 
         [Fact]

@@ -20,9 +20,13 @@ namespace msclr.interop
 
         private void FreeString()
         {
-            // A zero pointer means nothing to free.
+            // A zero pointer means nothing to free; it is zeroed once freed, so a second Dispose
+            // frees nothing.
             if (_ip != IntPtr.Zero)
+            {
                 Marshal.FreeBSTR(_ip);
+                _ip = IntPtr.Zero;
+            }
         }
 
         [HandleProcessCorruptedStateExceptions]

@@ -206,7 +206,8 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                         throw new InvalidPELROBEXUrlException(ex.Message, ex);
                     }
 
-                    var resp = (HttpWebResponse)ex.Response;
+                    // Kept in httpResponse, so the finally below closes it.
+                    var resp = httpResponse = (HttpWebResponse)ex.Response;
 
                     if (resp != null)
                     {
@@ -236,7 +237,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                                 Trace.WriteLine("[SLM::FormAuthenticator::IsSLMApplicable] The PELROBEX Server is detected as 12.x External Authentication, SLM is applicable.");
                                 isSLMApplicable_ = true;
                             }
-                            else
+                            else if (withPELROBEXUrlInvalidException)
                             {
                                 // add this check to better handle error
                                 throw new NotSupportedException("We just support Basic Authorization in External Authentication and LWSSO Authorization in PELROBEX Authentication");
@@ -265,6 +266,13 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                     if(withPELROBEXUrlInvalidException)
                     {
                         throw new InvalidPELROBEXUrlException(ex.Message, ex);
+                    }
+                }
+                finally
+                {
+                    if (httpResponse != null)
+                    {
+                        httpResponse.Close();
                     }
                 }
             }
@@ -568,6 +576,13 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 el_exception = ex;
                 Trace.WriteLine(String.Format("[SLM::FormAuthenticator::OnAuthenticated] Authentication cookies validation failed. No OnAuthenticated event will be generated. {0}", el_exception.Message));                
             }
+            finally
+            {
+                if (httpResponse != null)
+                {
+                    httpResponse.Close();
+                }
+            }
             
             return username;
         }
@@ -621,18 +636,24 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             {
                 Trace.WriteLine(String.Format("[SLM::FormAuthenticator::IsServerAvailableAfterAuthentication] Send request to {0}. ", uri.ToString()));
                 httpRequest.AllowAutoRedirect = true;
-                HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                Trace.WriteLine(String.Format("[SLM::FormAuthenticator::IsServerAvailableAfterAuthentication] Got http response. Status = {0}. {1}. Headers = {2}",
-                    httpResponse.StatusCode.ToString(), httpResponse.StatusDescription, httpResponse.Headers.ToString()));
+                using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
+                {
+                    Trace.WriteLine(String.Format("[SLM::FormAuthenticator::IsServerAvailableAfterAuthentication] Got http response. Status = {0}. {1}. Headers = {2}",
+                        httpResponse.StatusCode.ToString(), httpResponse.StatusDescription, httpResponse.Headers.ToString()));
 
-                StreamReader reader = new StreamReader(httpResponse.GetResponseStream(), Encoding.ASCII);
-                string body = reader.ReadToEnd();
-                Trace.WriteLine(string.Format("[SLM::FormAuthenticator::IsServerAvailableAfterAuthentication] Got http response. Body = {0}", body));
+                    StreamReader reader = new StreamReader(httpResponse.GetResponseStream(), Encoding.ASCII);
+                    string body = reader.ReadToEnd();
+                    Trace.WriteLine(string.Format("[SLM::FormAuthenticator::IsServerAvailableAfterAuthentication] Got http response. Body = {0}", body));
 
-                return (httpResponse.StatusCode == HttpStatusCode.OK);
+                    return (httpResponse.StatusCode == HttpStatusCode.OK);
+                }
             }
             catch (Exception ex)
             {
+                if (ex is WebException && ((WebException)ex).Response != null)
+                {
+                    ((WebException)ex).Response.Close();
+                }
                 Exception el_exception = ex;
                 Trace.WriteLine(String.Format("[SLM::FormAuthenticator::OnAuthenticated] Authentication cookies validation failed. No OnAuthenticated event will be generated. {0}", el_exception.Message));                
             }

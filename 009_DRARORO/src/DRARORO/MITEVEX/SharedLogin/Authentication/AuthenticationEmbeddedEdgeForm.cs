@@ -305,6 +305,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 
         protected override void OnLoad(EventArgs args)
         {
+            base.OnLoad(args);
             // Subscribed before Source is set, because setting Source starts initialization.
             webView_.CoreWebView2InitializationCompleted += this.OnCoreWebView2InitializationCompleted;
 

@@ -28,8 +28,8 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             {
                 InitilizeIE();
                 webBrowser_.IsWebBrowserContextMenuEnabled = false;
-                // Script error dialogs are left enabled.
-                webBrowser_.ScriptErrorsSuppressed = false;
+                // Script errors of the login pages are not shown as dialogs.
+                webBrowser_.ScriptErrorsSuppressed = true;
 
                 Trace.WriteLine("\n[SLM::AuthenticationEmbeddedIEForm::AuthenticationEmbeddedIEForm] Created.");
                 success = true;

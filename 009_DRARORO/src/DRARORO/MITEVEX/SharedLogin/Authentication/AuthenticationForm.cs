@@ -681,6 +681,13 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         /// </summary>
         private void OnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker that threw has no result; its error is reported instead.
+            if (e.Error != null)
+            {
+                ShowInformationMessage(e.Error.Message, false);
+                authenticator_.OnError(new CommonErrorEventArgs(e.Error, authenticator_.TargetUrl, this));
+                return;
+            }
             OspAuthEntity app = ((OspAuthEntity)e.Result);
             this.TopMost = true;
             if (app != null && !string.IsNullOrEmpty(app.Entity.Token))
@@ -695,6 +702,8 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                     return;
                 }
                 Trace.WriteLine(string.Format("Fail to validate the exepcted user: {0}", authenticator_.ExpectedUsername));
+                // ValidateUsername has already raised the error event.
+                return;
             }
             ShowInformationMessage(ERROR_AUTH_TIMEOUT_MSG, false);
             CommonErrorEventArgs errorEventArgs = new CommonErrorEventArgs(new Exception(ERROR_AUTH_TIMEOUT_MSG), authenticator_.TargetUrl, this);

@@ -64,6 +64,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
         private T SendHttp<T>(System.Net.Http.HttpMethod method, Uri uri)
         {
             StreamReader reader = null;
+            HttpWebResponse response = null;
 
             try
             {
@@ -76,13 +77,14 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 request.Credentials = config.Credential;
                 request.UserAgent = config.CustomUserAgent;
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 string cookieResponse = response.GetResponseHeader("Set-Cookie");
 
                 if (!string.IsNullOrEmpty(cookieResponse))
                 {
                     // Cookies are split on commas and keep only name=value from the text before
-                    // the first ';'. Other attributes are dropped.
+                    // the first ';'. Other attributes are dropped. The value runs to the end, so
+                    // it may hold '=' itself.
                     var headerValues = cookieResponse.Split(',');
 
                     if (headerValues != null && headerValues.Length > 0)
@@ -93,11 +95,11 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 
                             if (cookieValues != null && cookieValues.Length > 0)
                             {
-                                var pairs = cookieValues[0].Split('=');
+                                var pairs = cookieValues[0].Split(new[] { '=' }, 2);
 
                                 if (pairs.Length > 1)
                                 {
-                                    var cookie = new Cookie((string)pairs.GetValue(0), (string)pairs.GetValue(1));
+                                    var cookie = new Cookie(((string)pairs.GetValue(0)).Trim(), (string)pairs.GetValue(1));
 
                                     // A new value for an existing name replaces the older cookie.
                                     if (this.cookies.ContainsKey(cookie.Name))
@@ -131,6 +133,17 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             catch (Exception ex)
             {
                 Trace.WriteLine(string.Format("Error: {0}", ex.Message));
+                if (ex is WebException && ((WebException)ex).Response != null)
+                {
+                    ((WebException)ex).Response.Close();
+                }
+            }
+            finally
+            {
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
 
             return default(T);
