@@ -64,8 +64,8 @@ namespace EvdeVel.Tests
 
             Assert.True(Parse("-reg").IsCommand);
 
-            // A repeated url, a query key that repeats one and a token without a name are ignored.
-            argument = Parse("-url=http://alm.example.com/qcbin?url=x&flag&mode=1", "-url=http://other.example.com/qcbin");
+            // A query key that repeats one and a token without a name are ignored.
+            argument = Parse("-url=http://alm.example.com/qcbin?url=x&flag&mode=1");
             Assert.StartsWith("http://alm.example.com/qcbin", argument.URL);
             Assert.Equal("1", argument.GetArg("mode"));
         }

@@ -671,6 +671,30 @@ namespace SITEADMIN
 
         public void Dispose()
         {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                // Handlers still added are unadvised and the connection point is released, as the
+                // remove methods do for the last handler.
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (ISiteAdminXEvents_SinkHelper helper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
             GC.SuppressFinalize(this);
         }
         #region Instance Variables
