@@ -144,7 +144,6 @@ namespace EvdeVel
 
         private static void AddUrl(string url, string clientPath)
         {
-            LauncherOption option = LauncherOption.Instance();
             // An empty URL is rejected before the configuration is touched; a null client path is
             // passed through unchanged.
             if (string.IsNullOrEmpty(url))

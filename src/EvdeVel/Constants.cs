@@ -29,12 +29,8 @@ namespace EvdeVel
         public const char DASH = '-';
         public const char SLASH = '/';
         public const char EQUAL = '=';
-        /// <summary>
-        /// Holds a colon despite its name; argument parsing that splits on this character depends
-        /// on the value, not the name.
-        /// </summary>
-        public const char SEMICOLON = ':';
-        public const string QUESTONMARK = "?";
+        public const char COLON = ':';
+        public const string QUESTIONMARK = "?";
         public const string URL_ARG = "url";
         public const string LAB_ARG = "labmanagement";
         public const string LARGEUI_ARG = "largeui";
@@ -50,7 +46,7 @@ namespace EvdeVel
         /// <summary>
         /// The short help switch is the question mark, so "/?" and "-?" both request help.
         /// </summary>
-        public const string SHORT_HELP_ARG = QUESTONMARK;
+        public const string SHORT_HELP_ARG = QUESTIONMARK;
         /// <summary>
         /// Switches in this set are expected to carry a value; "configpath" is listed as a literal
         /// that equals CONFIGPATH_ARG.
@@ -74,7 +70,7 @@ namespace EvdeVel
             SHORT_LAB_ARG,
             HELP_ARG,
             SHORT_HELP_ARG,
-            QUESTONMARK,
+            QUESTIONMARK,
             DEBUG_ARG,
             LIVEDEBUG_ARG,
             NOLOG_ARG,

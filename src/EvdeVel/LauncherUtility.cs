@@ -44,7 +44,7 @@ namespace EvdeVel
                 NativeMethods.DeleteDC(desktopDc);
                 // Example: with a physical height twice the logical one the factor is 2.0, so a
                 // 1920-wide bounds counts as 3840. Any exception falls back to 1.0.
-                float scalingFactor = (float)physicalScreenHeight / (float)logicalScreenHeight;
+                float scalingFactor = (float)physicalScreenHeight / logicalScreenHeight;
 
                 return scalingFactor;
             }

@@ -49,10 +49,10 @@ namespace EvdeVel
                 // Grouping by LastVisit keeps the first entry for each distinct visit time, then
                 // the first group's URL is preselected. Which URL that is depends on the order of
                 // ServerUrls, since nothing here sorts by date.
-                var temp = from urlElement in urls
-                           group urlElement by urlElement.LastVisit into g
-                           select g.First<UrlElement>();
-                mainControl1.SelectedValue = temp.First().Url;
+                var urlElements = from urlElement in urls
+                                  group urlElement by urlElement.LastVisit into g
+                                  select g.First();
+                mainControl1.SelectedValue = urlElements.First().Url;
             }
 
             mainControl1.ServerUrls = urls;

@@ -66,7 +66,7 @@ namespace EvdeVel
         {
             // Milliseconds since the Unix epoch, used only to report the elapsed whole seconds
             // when the run ends.
-            double currentMilliSeconds1 = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            double startMilliSeconds = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
             if (!Directory.Exists(sourceDir) || !Directory.Exists(targetDir))
             {
@@ -89,18 +89,18 @@ namespace EvdeVel
 
             await GenerateDiffs(sourceDir, targetDir, diffDir, cancellationToken);
 
-            double currentMilliSeconds2 = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            double endMilliSeconds = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
             // The cast applies to the millisecond difference before the integer division, so 2500
             // ms reports as 2 seconds.
-            int doneSeconds = (int)(currentMilliSeconds2 - currentMilliSeconds1) / 1000;
+            int doneSeconds = (int)(endMilliSeconds - startMilliSeconds) / 1000;
 
             RsyncProgressChanged?.Invoke(null, new RsyncProgressEventArgs(100, string.Format("done:{0}", doneSeconds)));
         }
 
         public static async Task ApplyDiffInDirectory(string targetDir, string diffDir, string newDir, CancellationToken cancellationToken)
         {
-            double currentMilliSeconds1 = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            double startMilliSeconds = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
             if (!Directory.Exists(targetDir) || !Directory.Exists(diffDir))
             {
@@ -123,9 +123,9 @@ namespace EvdeVel
 
             await ApplyDiffs(targetDir, diffDir, newDir, cancellationToken);
 
-            double currentMilliSeconds2 = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            double endMilliSeconds = DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
-            int doneSeconds = (int)(currentMilliSeconds2 - currentMilliSeconds1) / 1000;
+            int doneSeconds = (int)(endMilliSeconds - startMilliSeconds) / 1000;
 
             RsyncProgressChanged?.Invoke(null, new RsyncProgressEventArgs(100, string.Format("done:{0}", doneSeconds)));
         }
@@ -145,8 +145,7 @@ namespace EvdeVel
 
                 FileStream sourceFs = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-                var sourceFs_Buffer = await ReadFileAllBytes(sourceFs, cancellationToken);
-                var sourceBuffer = sourceFs_Buffer;
+                var sourceBuffer = await ReadFileAllBytes(sourceFs, cancellationToken);
 
                 sourceFs.Close();
 
@@ -290,13 +289,11 @@ namespace EvdeVel
                 // read source file into byte array
                 FileStream targetFs = new FileStream(targetFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-                var targetFs_Buffer = await ReadFileAllBytes(targetFs, cancellationToken);
-                var targetBuffer = targetFs_Buffer;
+                var targetBuffer = await ReadFileAllBytes(targetFs, cancellationToken);
 
                 // read the diff file into byte array
                 var diffFs = new FileStream(diffFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                var diffFs_Buffer = await ReadFileAllBytes(diffFs, cancellationToken);
-                var diffBytes = diffFs_Buffer;
+                var diffBytes = await ReadFileAllBytes(diffFs, cancellationToken);
 
                 // create the stream; it grows when matched blocks repeat past this size
                 MemoryStream newStream = new MemoryStream((int)(targetFs.Length + diffFs.Length));
@@ -401,7 +398,7 @@ namespace EvdeVel
                     var targetFile = Path.Combine(targetDir, sourceName);
 
                     // Example: 3 finished of 12 total reports 25.
-                    int percent = (int)((float)Finished * 100 / (float)TotalFileCount);
+                    int percent = (int)((float)Finished * 100 / TotalFileCount);
 
                     RsyncProgressChanged?.Invoke(null, new RsyncProgressEventArgs(percent, sourceFile));
                     // there is no file in target dir, just copy the new file
@@ -480,7 +477,7 @@ namespace EvdeVel
                         var targetFileFullPathName = Path.Combine(targetDir, targetFileName);
                         newFileName = Path.Combine(newDir, diffFileName);
 
-                        int percent = (int)((float)Finished * 100 / (float)TotalFileCount);
+                        int percent = (int)((float)Finished * 100 / TotalFileCount);
 
                         RsyncProgressChanged?.Invoke(null, new RsyncProgressEventArgs(percent, targetFileFullPathName));
 
@@ -529,8 +526,7 @@ namespace EvdeVel
                 int checkSum;
                 byte[] hash;
 
-                var fileBuffer = await ReadFileAllBytes(fs, cancellationToken);
-                var buffer = fileBuffer;
+                var buffer = await ReadFileAllBytes(fs, cancellationToken);
 
                 int copyOffset = 0, blockSize = CHUNKSIZE;
 

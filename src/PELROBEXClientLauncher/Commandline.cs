@@ -168,7 +168,6 @@ namespace PELROBEXClientLauncher
                 NativeMethods.OutputDebugStringA("Execute help command.");
                 ShowHelp();
             }
-            return;
         }
 
         /// <summary>
@@ -286,14 +285,12 @@ namespace PELROBEXClientLauncher
         /// <param name="url"></param>
         private static void AddUrl(string url, string clientPath)
         {
-            LauncherOption configuration = LauncherOption.Instance();
             if (string.IsNullOrEmpty(url))
             {
                 Utility.WriteConsole(App.GetString("NotValidCommand"));
             }
             else
             {
-                // Saved through Configuration, not the LauncherOption instance fetched above.
                 Configuration.Instance().AddOrUpdateUrl(url, clientPath);
                 Utility.WriteConsole(App.GetString("UrlAdded"));
             }

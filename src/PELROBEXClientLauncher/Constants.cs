@@ -45,9 +45,9 @@ namespace PELROBEXClientLauncher
         public const char DASH = '-';
         public const char SLASH = '/';
         public const char EQUAL = '=';
-        public const char SEMICOLON = ':';
+        public const char COLON = ':';
 
-        public const string QUESTONMARK = "?";
+        public const string QUESTIONMARK = "?";
 
         // parameter name and value
         public const string URL_ARG = "url";
@@ -69,7 +69,7 @@ namespace PELROBEXClientLauncher
         public const string SHORT_UNREG_ARG = "u";
         public const string HELP_ARG = "help";
         /// <summary>
-        /// Same text as QUESTONMARK, so both refer to the help switch.
+        /// Same text as QUESTIONMARK, so both refer to the help switch.
         /// </summary>
         public const string SHORT_HELP_ARG = "?";
 

@@ -305,7 +305,7 @@ namespace PELROBEXClientLauncher
 			// Requires administrator privilege
 			info.UseShellExecute = true;
 
-			var configProcess = Process.Start(info);
+			Process.Start(info);
 		}
 
 		/// <summary>

@@ -30,7 +30,6 @@ namespace EvdeVel.Forms
             // UserPaint makes the control paint itself, so OnPaint runs and draws the borders.
             SetStyle(ControlStyles.UserPaint, true);
             InitializeComponent();
-            return;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -132,7 +131,7 @@ namespace EvdeVel.Forms
         {
             // components is never assigned in this class, so the check keeps this from throwing on
             // null.
-            if (disposing == true && components != null)
+            if (disposing && components != null)
             {
                 components.Dispose();
             }
