@@ -66,7 +66,7 @@ namespace EvdeVel.Launcher
         /// <summary>
         /// SSO验证成功之后得到的cookie
         /// </summary>
-        private string m_ssoCookies { get; set; }
+        private string SsoCookies { get; set; }
 
         /// <summary>
         /// 是否启用了SSO
@@ -195,16 +195,16 @@ namespace EvdeVel.Launcher
 
             // sso authenticated
             string cookieFile = string.Empty;
-            // m_ssoCookies is set only after a successful SSO login. Classic launches skip the
+            // SsoCookies is set only after a successful SSO login. Classic launches skip the
             // cookie file.
-            if (!string.IsNullOrEmpty(m_ssoCookies))
+            if (!string.IsNullOrEmpty(SsoCookies))
             {
-                cookieFile = SaveAuthenticationCookies(m_ssoCookies);
+                cookieFile = SaveAuthenticationCookies(SsoCookies);
                 // Both keys are stored: "cookies" holds the raw cookie text and "Cookies" holds
                 // the file path. The path has no ".sdr" suffix. InitializeSACommandLine appends
                 // ".sdr" to Cookies to reach the file.
                 option.AddOption("cookies",
-                    m_ssoCookies);
+                    SsoCookies);
                 Logger.Log(string.Format("Save cookie to {0}.",
                     cookieFile));
                 option.AddOption("Cookies", cookieFile);
@@ -311,7 +311,7 @@ namespace EvdeVel.Launcher
                 Logger.Log(string.Format("{0}, commandline{1}", exe, command));
                 int result = Utility.RunExeAndWait(exe, clientPath, command, int.MaxValue);
                 Logger.Log(string.Format("msiexec result {0}", result));
-                return (result == 0) ? true : false;
+                return result == 0;
             }
             catch (Exception e)
             {
@@ -339,14 +339,14 @@ namespace EvdeVel.Launcher
             StringBuilder sbAddParam = new StringBuilder();
             // Every value is escaped because it goes inside double quotes. "&embedclient=false" is
             // always appended to the additional params, even when they are empty.
-            string cl = string.Format("TDtesttypes=\"{0}\" ConfigurationFile=\"{1}\"" +
+            string commandLine = string.Format("TDtesttypes=\"{0}\" ConfigurationFile=\"{1}\"" +
                     "  PrivatePath=\"3rdParty\"  URL=\"{2}\" AdditionalParams=\"{3}\"",
                     EscapeArgumentValue(clientPath),
                     EscapeArgumentValue(clientPath + "\\PELROBEX-Client.exe"),
                     EscapeArgumentValue(invariantServerUrl),
                     EscapeArgumentValue(additionalParams + "&embedclient=false"));
 
-            sbAddParam.Append(cl);
+            sbAddParam.Append(commandLine);
             if (!string.IsNullOrEmpty(cookies))
             {                
                 sbAddParam.Append(" sdr=\"" + EscapeArgumentValue(cookies) + "\"");
@@ -356,16 +356,16 @@ namespace EvdeVel.Launcher
             if (sbAddParam.Length != 0)
             {
                 // 取出原始参数
-                string oa = m_pelrobexClientProcess.StartInfo.Arguments;
+                string originalArguments = m_pelrobexClientProcess.StartInfo.Arguments;
                 Logger.Log(string.Format("Additional commnad line: {0}.", sbAddParam.ToString()));
-                oa += sbAddParam.ToString();
+                originalArguments += sbAddParam.ToString();
 
                 //重新设置参数
                 m_pelrobexClientProcess.StartInfo.UseShellExecute = false;
                 // FileName becomes absolute here. Calling this twice on the same instance would
                 // combine the path twice, so it is meant to run once per Launcher.
                 m_pelrobexClientProcess.StartInfo.FileName = System.IO.Path.Combine(deploymentLocation, m_pelrobexClientProcess.StartInfo.FileName);
-                m_pelrobexClientProcess.StartInfo.Arguments = oa;
+                m_pelrobexClientProcess.StartInfo.Arguments = originalArguments;
             }           
         }
 
@@ -530,7 +530,7 @@ namespace EvdeVel.Launcher
         {
             this.IsSSOAuthenticated = true;
             Logger.Log("SLM authenticated.");
-            this.m_ssoCookies = e.Cookies;
+            this.SsoCookies = e.Cookies;
         }
 
         /// <summary>
@@ -1124,7 +1124,6 @@ namespace EvdeVel.Launcher
             // IsSSOAuthenticated is settled for InitiateLaunch.
             m_authenticationForm.ShowDialog();                        
 
-            string cookies = m_authenticator.Cookies;
             Logger.Log("Authentication Form ShowDialog return.");            
         }
 
@@ -1186,12 +1185,12 @@ namespace EvdeVel.Launcher
         {
             string invariantServerUrl = Utility.GetInvariantServerUrl(url);
 
-            Argument argmnt = LauncherOption.Instance().Argument;
+            Argument argument = LauncherOption.Instance().Argument;
             string idpId = string.Empty;
             
-            if (argmnt != null)
+            if (argument != null)
             {
-                idpId = argmnt.GetArg("idpId");
+                idpId = argument.GetArg("idpId");
             }
 
             // An empty or missing idpId leaves the URL unchanged. Otherwise the idpId is appended
