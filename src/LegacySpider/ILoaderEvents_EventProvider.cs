@@ -44,7 +44,7 @@ namespace LegacySpider
                 , 0x84
             });
             ((IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref eventsGuid, out connectionPoint);
-            m_ConnectionPoint = (IConnectionPoint)(object)connectionPoint;
+            m_ConnectionPoint = connectionPoint;
             // The list exists exactly while m_ConnectionPoint is non-null. The remove methods rely
             // on that and test only the list for null.
             m_aEventSinkHelpers = new System.Collections.ArrayList();
@@ -72,12 +72,12 @@ namespace LegacySpider
                 cookie = 0;
                 // If Advise throws, the helper is not added to the list, so no remove will later
                 // Unadvise a cookie that was never issued.
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 // The cookie is kept so that the remove method can Unadvise exactly this
                 // connection.
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnReadyDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -103,7 +103,7 @@ namespace LegacySpider
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
                         // A helper carries a delegate for one event only. The other delegate
                         // fields stay null, so helpers for other events are skipped here.
-                        if (sinkHelper.m_OnReadyDelegate != null && sinkHelper.m_OnReadyDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnReadyDelegate != null && sinkHelper.m_OnReadyDelegate.Equals(handler))
                         {
                             // Each helper is also removed from the list, so a later remove of the
                             // same handler does not find it again.
@@ -142,10 +142,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnUIActiveDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -166,7 +166,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnUIActiveDelegate != null && sinkHelper.m_OnUIActiveDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnUIActiveDelegate != null && sinkHelper.m_OnUIActiveDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -198,10 +198,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnDownloadProgressDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -221,7 +221,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnDownloadProgressDelegate != null && sinkHelper.m_OnDownloadProgressDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnDownloadProgressDelegate != null && sinkHelper.m_OnDownloadProgressDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -253,10 +253,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnFileDownloadProgressDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -276,7 +276,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnFileDownloadProgressDelegate != null && sinkHelper.m_OnFileDownloadProgressDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnFileDownloadProgressDelegate != null && sinkHelper.m_OnFileDownloadProgressDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -308,10 +308,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnErrorDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -331,7 +331,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnErrorDelegate != null && sinkHelper.m_OnErrorDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnErrorDelegate != null && sinkHelper.m_OnErrorDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -363,10 +363,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnFailureDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -386,7 +386,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnFailureDelegate != null && sinkHelper.m_OnFailureDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnFailureDelegate != null && sinkHelper.m_OnFailureDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -418,10 +418,10 @@ namespace LegacySpider
                 }
                 sinkHelper = new ILoaderEvents_SinkHelper();
                 cookie = 0;
-                m_ConnectionPoint.Advise((object)(object)sinkHelper, out cookie);
+                m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
                 sinkHelper.m_OnDownloadStartDelegate = handler;
-                m_aEventSinkHelpers.Add((object)(object)sinkHelper);
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -441,7 +441,7 @@ namespace LegacySpider
                     for (; index < count; index++)
                     {
                         sinkHelper = (ILoaderEvents_SinkHelper)m_aEventSinkHelpers[index];
-                        if (sinkHelper.m_OnDownloadStartDelegate != null && sinkHelper.m_OnDownloadStartDelegate.Equals((System.Object)handler))
+                        if (sinkHelper.m_OnDownloadStartDelegate != null && sinkHelper.m_OnDownloadStartDelegate.Equals(handler))
                         {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);

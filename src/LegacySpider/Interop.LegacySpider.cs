@@ -30,7 +30,6 @@ namespace LegacySpider
 			if (this.m_OnReadyDelegate != null)
 			{
 				this.m_OnReadyDelegate();
-				return;
 			}
 		}
 		public void OnUIActive()
@@ -38,7 +37,6 @@ namespace LegacySpider
 			if (this.m_OnUIActiveDelegate != null)
 			{
 				this.m_OnUIActiveDelegate();
-				return;
 			}
 		}
 		public void OnDownloadProgress(int fileNo, int totalFiles, string description)
@@ -48,7 +46,6 @@ namespace LegacySpider
 				// Values and strings are passed through unchanged. fileNo and totalFiles are not
 				// range-checked here, and description may be null when the BSTR is null.
 				this.m_OnDownloadProgressDelegate(fileNo, totalFiles, description);
-				return;
 			}
 		}
 		public void OnFileDownloadProgress(int percentage)
@@ -57,7 +54,6 @@ namespace LegacySpider
 			{
 				// The percentage is forwarded as given, with no clamping to 0..100.
 				this.m_OnFileDownloadProgressDelegate(percentage);
-				return;
 			}
 		}
 		public void OnError(string message)
@@ -65,7 +61,6 @@ namespace LegacySpider
 			if (this.m_OnErrorDelegate != null)
 			{
 				this.m_OnErrorDelegate(message);
-				return;
 			}
 		}
 		public void OnFailure(string message)
@@ -73,7 +68,6 @@ namespace LegacySpider
 			if (this.m_OnFailureDelegate != null)
 			{
 				this.m_OnFailureDelegate(message);
-				return;
 			}
 		}
 		public void OnDownloadStart()
@@ -81,7 +75,6 @@ namespace LegacySpider
 			if (this.m_OnDownloadStartDelegate != null)
 			{
 				this.m_OnDownloadStartDelegate();
-				return;
 			}
 		}
 		public ILoaderEvents_OnReadyEventHandler m_OnReadyDelegate;
