@@ -60,15 +60,15 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
         {
             string username = "";
 
-            IntPtr utf8name;
+            IntPtr nameBuffer;
             int strLen;
 
             // A length of 1 or less means an empty name, returned as just the terminator. The
             // buffer is freed only when the query succeeds.
-            if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out utf8name, out strLen) && strLen > 1)
+            if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out nameBuffer, out strLen) && strLen > 1)
             {
-                username = Marshal.PtrToStringAnsi(utf8name);
-                WTSFreeMemory(utf8name);
+                username = Marshal.PtrToStringAnsi(nameBuffer);
+                WTSFreeMemory(nameBuffer);
             }
             return username;
         }
@@ -142,8 +142,6 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
 
         public async static void SetWebViewEnv(WebView2 webView, bool privateMode = false, bool azureAccountMode = false)
         {
-            string folder = "";
-
             if (String.IsNullOrEmpty(WebView2PrivateFolder))
             {
                 // The folder is chosen once per process and reused by later calls. Next(0, 99)
@@ -164,7 +162,6 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
                     }
                 }
             }
-            folder = WebView2PrivateFolder;
 
             if (privateMode)
             {
@@ -176,7 +173,7 @@ namespace DRARORO.MITEVEX.SharedLogin.CommonUtilities
             // In Azure account mode WebView2 signs in with the account the user is signed in to
             // Windows with.
             var options = new CoreWebView2EnvironmentOptions { AllowSingleSignOnUsingOSPrimaryAccount = azureAccountMode };
-            var env = await CoreWebView2Environment.CreateAsync(null, folder, options);
+            var env = await CoreWebView2Environment.CreateAsync(null, WebView2PrivateFolder, options);
             await webView.EnsureCoreWebView2Async(env);
         }
 
