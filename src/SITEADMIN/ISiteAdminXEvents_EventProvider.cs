@@ -17,7 +17,7 @@ namespace SITEADMIN
         // Methods
         public void add_OnActivate(ISiteAdminXEvents_OnActivateEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
@@ -27,21 +27,20 @@ namespace SITEADMIN
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Every add creates its own helper and gets its own Advise cookie, even for a
                 // delegate that is already registered. The same handler added twice is therefore
                 // advised twice and needs two removes.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
+                m_ConnectionPoint.Advise(helper, out cookie);
                 // The cookie is kept on the helper because the matching remove method needs it for
                 // Unadvise.
-                helper.m_dwCookie = m_dwCookie;
+                helper.m_dwCookie = cookie;
                 helper.m_OnActivateDelegate = value;
                 // The helper is stored only after Advise returns. If Advise throws, nothing is
                 // stored, although Init may already have run.
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -54,22 +53,21 @@ namespace SITEADMIN
 
         public void add_OnClick(ISiteAdminXEvents_OnClickEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnClickDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -82,22 +80,21 @@ namespace SITEADMIN
 
         public void add_OnCreate(ISiteAdminXEvents_OnCreateEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnCreateDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -110,22 +107,21 @@ namespace SITEADMIN
 
         public void add_OnDblClick(ISiteAdminXEvents_OnDblClickEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnDblClickDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -138,22 +134,21 @@ namespace SITEADMIN
 
         public void add_OnDestroy(ISiteAdminXEvents_OnDestroyEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnDestroyDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -166,22 +161,21 @@ namespace SITEADMIN
 
         public void add_OnDeactivate(ISiteAdminXEvents_OnDeactivateEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnDeactivateDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -194,22 +188,21 @@ namespace SITEADMIN
 
         public void add_OnKeyPress(ISiteAdminXEvents_OnKeyPressEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnKeyPressDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -222,22 +215,21 @@ namespace SITEADMIN
 
         public void add_OnPaint(ISiteAdminXEvents_OnPaintEventHandler value)
         {
-            int m_dwCookie;
+            int cookie;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(this, ref lockTaken);
                 if (m_ConnectionPoint == null)
                 {
-                    ((ISiteAdminXEvents_EventProvider) this).Init();
+                    Init();
                 }
                 // Same steps as add_OnActivate; only the delegate field set on the helper differs.
                 ISiteAdminXEvents_SinkHelper helper = new ISiteAdminXEvents_SinkHelper();
-                ((IConnectionPoint) m_ConnectionPoint).Advise(helper, out m_dwCookie);
-                helper.m_dwCookie = m_dwCookie;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
                 helper.m_OnPaintDelegate = value;
                 m_aEventSinkHelpers.Add(helper);
-                helper = null;
             }
             finally
             {
@@ -263,7 +255,7 @@ namespace SITEADMIN
             // m_ConnectionPoint and m_aEventSinkHelpers are set together here and cleared together
             // when the last handler is removed. The add and remove methods rely on both being null
             // or both being set.
-            m_ConnectionPoint = (IConnectionPoint) point;
+            m_ConnectionPoint = point;
             m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -289,7 +281,7 @@ namespace SITEADMIN
                             // first match is removed, and a handler that is not found leaves
                             // everything unchanged. Helpers made for other events have null in
                             // this field and are skipped.
-                            if ((helper.m_OnActivateDelegate != null) && ((ISiteAdminXEvents_OnActivateEventHandler) helper.m_OnActivateDelegate).Equals(value))
+                            if ((helper.m_OnActivateDelegate != null) && helper.m_OnActivateDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 // RemoveAt runs before Unadvise, so if Unadvise throws, the helper
@@ -349,7 +341,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // click delegate field.
-                            if ((helper.m_OnClickDelegate != null) && ((ISiteAdminXEvents_OnClickEventHandler) helper.m_OnClickDelegate).Equals(value))
+                            if ((helper.m_OnClickDelegate != null) && helper.m_OnClickDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -396,7 +388,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // create delegate field.
-                            if ((helper.m_OnCreateDelegate != null) && ((ISiteAdminXEvents_OnCreateEventHandler) helper.m_OnCreateDelegate).Equals(value))
+                            if ((helper.m_OnCreateDelegate != null) && helper.m_OnCreateDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -443,7 +435,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // double-click delegate field.
-                            if ((helper.m_OnDblClickDelegate != null) && ((ISiteAdminXEvents_OnDblClickEventHandler) helper.m_OnDblClickDelegate).Equals(value))
+                            if ((helper.m_OnDblClickDelegate != null) && helper.m_OnDblClickDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -490,7 +482,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // destroy delegate field.
-                            if ((helper.m_OnDestroyDelegate != null) && ((ISiteAdminXEvents_OnDestroyEventHandler) helper.m_OnDestroyDelegate).Equals(value))
+                            if ((helper.m_OnDestroyDelegate != null) && helper.m_OnDestroyDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -537,7 +529,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // deactivate delegate field.
-                            if ((helper.m_OnDeactivateDelegate != null) && ((ISiteAdminXEvents_OnDeactivateEventHandler) helper.m_OnDeactivateDelegate).Equals(value))
+                            if ((helper.m_OnDeactivateDelegate != null) && helper.m_OnDeactivateDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -584,7 +576,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // key press delegate field.
-                            if ((helper.m_OnKeyPressDelegate != null) && ((ISiteAdminXEvents_OnKeyPressEventHandler) helper.m_OnKeyPressDelegate).Equals(value))
+                            if ((helper.m_OnKeyPressDelegate != null) && helper.m_OnKeyPressDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -631,7 +623,7 @@ namespace SITEADMIN
                             ISiteAdminXEvents_SinkHelper helper = (ISiteAdminXEvents_SinkHelper) m_aEventSinkHelpers[index];
                             // Same matching and release rules as remove_OnActivate, applied to the
                             // paint delegate field.
-                            if ((helper.m_OnPaintDelegate != null) && ((ISiteAdminXEvents_OnPaintEventHandler) helper.m_OnPaintDelegate).Equals(value))
+                            if ((helper.m_OnPaintDelegate != null) && helper.m_OnPaintDelegate.Equals(value))
                             {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(helper.m_dwCookie);

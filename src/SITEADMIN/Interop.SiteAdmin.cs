@@ -39,25 +39,25 @@ namespace SITEADMIN
         /// </summary>
         public int m_dwCookie;
 
-        public void OnActivate() { ISiteAdminXEvents_OnActivateEventHandler handler = this.m_OnActivateDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnActivate() { ISiteAdminXEvents_OnActivateEventHandler handler = this.m_OnActivateDelegate; if (handler != null) { handler(); } }
 
-        public void OnClick() { ISiteAdminXEvents_OnClickEventHandler handler = this.m_OnClickDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnClick() { ISiteAdminXEvents_OnClickEventHandler handler = this.m_OnClickDelegate; if (handler != null) { handler(); } }
 
-        public void OnCreate() { ISiteAdminXEvents_OnCreateEventHandler handler = this.m_OnCreateDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnCreate() { ISiteAdminXEvents_OnCreateEventHandler handler = this.m_OnCreateDelegate; if (handler != null) { handler(); } }
 
-        public void OnDblClick() { ISiteAdminXEvents_OnDblClickEventHandler handler = this.m_OnDblClickDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnDblClick() { ISiteAdminXEvents_OnDblClickEventHandler handler = this.m_OnDblClickDelegate; if (handler != null) { handler(); } }
 
-        public void OnDestroy() { ISiteAdminXEvents_OnDestroyEventHandler handler = this.m_OnDestroyDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnDestroy() { ISiteAdminXEvents_OnDestroyEventHandler handler = this.m_OnDestroyDelegate; if (handler != null) { handler(); } }
 
-        public void OnDeactivate() { ISiteAdminXEvents_OnDeactivateEventHandler handler = this.m_OnDeactivateDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnDeactivate() { ISiteAdminXEvents_OnDeactivateEventHandler handler = this.m_OnDeactivateDelegate; if (handler != null) { handler(); } }
 
         /// <summary>
         /// The key code is passed by reference, so a handler may change or zero it and the new
         /// value flows back to the control.
         /// </summary>
-        public void OnKeyPress(ref short a) { ISiteAdminXEvents_OnKeyPressEventHandler handler = this.m_OnKeyPressDelegate; if (handler != null) { handler(ref a); return; } return; }
+        public void OnKeyPress(ref short a) { ISiteAdminXEvents_OnKeyPressEventHandler handler = this.m_OnKeyPressDelegate; if (handler != null) { handler(ref a); } }
 
-        public void OnPaint() { ISiteAdminXEvents_OnPaintEventHandler handler = this.m_OnPaintDelegate; if (handler != null) { handler(); return; } return; }
+        public void OnPaint() { ISiteAdminXEvents_OnPaintEventHandler handler = this.m_OnPaintDelegate; if (handler != null) { handler(); } }
 
         /// <summary>
         /// Internal so that only code in this assembly creates sinks; every delegate starts null
