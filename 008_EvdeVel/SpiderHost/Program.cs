@@ -80,7 +80,7 @@ namespace EvdeVel.Spider
                 {
                     return Constants.SPIDER_MESSAGE_READY + Constants.PIPE_MESSAGE_SEPARATOR + form.DeploymentPath;
                 }
-                return Constants.SPIDER_MESSAGE_FALIURE + Constants.PIPE_MESSAGE_SEPARATOR + "The client was not deployed.";
+                return Constants.SPIDER_MESSAGE_FAILURE + Constants.PIPE_MESSAGE_SEPARATOR + "The client was not deployed.";
             }
         }
 

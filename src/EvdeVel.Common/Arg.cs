@@ -65,12 +65,12 @@ namespace EvdeVel.Common
                         if (IsNameAndValueArg(Name))
                         {
                             NameOnly = false;
-                            int index1 = index + 1;
-                            int length = argArray.Length - index1;
+                            int valueStart = index + 1;
+                            int length = argArray.Length - valueStart;
                             if (length > 0)
                             {
                                 char[] argValueArray = new char[length];
-                                Array.Copy(argArray, index1, argValueArray, 0, length);
+                                Array.Copy(argArray, valueStart, argValueArray, 0, length);
 
                                 Value = new string(argValueArray);
                                 Valid = true;

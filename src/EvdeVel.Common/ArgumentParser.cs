@@ -67,7 +67,7 @@ namespace EvdeVel.Common
             {
                 result = false;
             }
-            else if (ParseArugumentCommand(args, ref parsedArgument))
+            else if (ParseArgumentCommand(args, ref parsedArgument))
             {
                 result = true;
             }
@@ -198,14 +198,14 @@ namespace EvdeVel.Common
             string linkContent = string.Empty;
             string urlContent = string.Empty;
             string tdRealLinkContent = string.Empty; 
-            bool isTdSdk = false;
+            bool isTdsLink = false;
 
             string protocolHttp;
             string tdLinkHeader = string.Empty;
 
             if (tdLink.StartsWith("tds://", StringComparison.OrdinalIgnoreCase))
             {
-                isTdSdk = true;
+                isTdsLink = true;
                 linkContent = tdLink.Substring("tds://".Length);
 
                 protocolHttp = "https://";
@@ -213,7 +213,7 @@ namespace EvdeVel.Common
             }
             else
             {
-                isTdSdk = false;
+                isTdsLink = false;
                 linkContent = tdLink.Substring("td://".Length);
 
                 protocolHttp = "http://";
@@ -223,7 +223,7 @@ namespace EvdeVel.Common
             string goToContent = string.Empty;
             // tdRealLinkContent is filled here by the out parameter, and the non-reset branch
             // below depends on that.
-            bool isPasswordResetLink = ParsePasswordResetLink(linkContent, isTdSdk, out tdRealLinkContent, out goToContent);
+            bool isPasswordResetLink = ParsePasswordResetLink(linkContent, isTdsLink, out tdRealLinkContent, out goToContent);
 
             if (isPasswordResetLink)
             {
@@ -377,7 +377,7 @@ namespace EvdeVel.Common
             return header + url;
         }
 
-        private bool ParseArugumentCommand(string[] args, ref Argument argument)
+        private bool ParseArgumentCommand(string[] args, ref Argument argument)
         {
             IList<Arg> validArgs = new List<Arg>();
             foreach (string arg in args)

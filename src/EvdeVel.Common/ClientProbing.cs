@@ -49,10 +49,10 @@ namespace EvdeVel.Common
                     {
                         if (section.Name.Equals(searchKey, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            string beltsFolder = section.GetValue("Folder");
-                            Logger.Log(string.Format("found {0} client in {1}", url, beltsFolder));
+                            string clientFolder = section.GetValue("Folder");
+                            Logger.Log(string.Format("found {0} client in {1}", url, clientFolder));
 
-                            return beltsFolder;
+                            return clientFolder;
                         }
                     }
                 }

@@ -163,47 +163,46 @@ namespace EvdeVel.Common
 						bool updateTDlinkOnStart = false;
 						bool turnOnTDLink = false;
 
-						var exist2 = false;
-						var value2 = GetBooleanElementValue(optionElement.Element("RegisterTDLink"), out exist2);
-						if (exist2)
+						var boolValue = GetBooleanElementValue(optionElement.Element("RegisterTDLink"), out exist);
+						if (exist)
 						{
-							registerTDLink = value2;
+							registerTDLink = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("UpdateTDLinkOnStart"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("UpdateTDLinkOnStart"), out exist);
+						if (exist)
 						{
-							updateTDlinkOnStart = value2;
+							updateTDlinkOnStart = boolValue;
 						}
 
 						// end of old tdlink
 
-						value2 = GetBooleanElementValue(optionElement.Element("TurnOnTDLink"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("TurnOnTDLink"), out exist);
+						if (exist)
 						{
-							turnOnTDLink = value2;
+							turnOnTDLink = boolValue;
 						}
 
 						// combine old one
 						this.TurnOnTDLink = registerTDLink || updateTDlinkOnStart || turnOnTDLink;
 
 
-						value2 = GetBooleanElementValue(optionElement.Element("EnableGdiScalingForPELROBEXClient"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("EnableGdiScalingForPELROBEXClient"), out exist);
+						if (exist)
 						{
-							this.EnablePELROBEXClientGdiScaling = value2;
+							this.EnablePELROBEXClientGdiScaling = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("DisableAutoUpdate"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("DisableAutoUpdate"), out exist);
+						if (exist)
 						{
-							this.DisableAutoUpdate = value2;
+							this.DisableAutoUpdate = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("UnattendedMode"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("UnattendedMode"), out exist);
+						if (exist)
 						{
-							this.UnattendedMode = value2;
+							this.UnattendedMode = boolValue;
 						}
 
 
@@ -225,38 +224,38 @@ namespace EvdeVel.Common
 							this.LastVisitUrl = value;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("UseLegacySpider"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("UseLegacySpider"), out exist);
+						if (exist)
 						{
-							this.UseLegacySpider = value2;
+							this.UseLegacySpider = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element(ENABLE_LARGE_UI), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element(ENABLE_LARGE_UI), out exist);
+						if (exist)
 						{
-							this.EnableLargeUI = value2;
+							this.EnableLargeUI = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("Debug"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("Debug"), out exist);
+						if (exist)
 						{
-							this.IsDebug = value2;
+							this.IsDebug = boolValue;
 						}
 
-						value2 = GetBooleanElementValue(optionElement.Element("UseLauncherDownload"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(optionElement.Element("UseLauncherDownload"), out exist);
+						if (exist)
 						{
-							this.UseLauncherDownload = value2;
+							this.UseLauncherDownload = boolValue;
 						}
 
 						// Whenever "Options" has any child, the "Log" element must exist under it.
 						// If it is missing, First() throws, the remaining log settings and the
 						// whole URL list are skipped, and the catch block handles it.
 						XElement logOptionElement = optionElement.Descendants("Log").First();
-						value2 = GetBooleanElementValue(logOptionElement.Element("DisableLog"), out exist2);
-						if (exist2)
+						boolValue = GetBooleanElementValue(logOptionElement.Element("DisableLog"), out exist);
+						if (exist)
 						{
-							this.EnableLogging = !value2;
+							this.EnableLogging = !boolValue;
 						}
 
 						value = GetElementValue(logOptionElement.Element(LOG_FILE), out exist);
@@ -285,20 +284,20 @@ namespace EvdeVel.Common
 							this.LogLevelString = Logger.DefaultLogLevelString;
 						}
 
-						var value3 = GetInt32ElementValue(logOptionElement.Element("LogInterval"), out exist);
+						var intValue = GetInt32ElementValue(logOptionElement.Element("LogInterval"), out exist);
 						if (exist)
 						{
-							this.LogInterval = value3;
+							this.LogInterval = intValue;
 						}
 						else
 						{
 							this.LogInterval = Logger.DefaultLogInterval;
 						}
 
-						value3 = GetInt32ElementValue(logOptionElement.Element("LogMaxLength"), out exist);
+						intValue = GetInt32ElementValue(logOptionElement.Element("LogMaxLength"), out exist);
 						if (exist)
 						{
-							this.LogMaxLength = value3;
+							this.LogMaxLength = intValue;
 						}
 						else
 						{

@@ -69,8 +69,6 @@ namespace EvdeVel.Common
                 return;
             }
 
-            string trimmedPath = Path.Combine(Registry.CurrentUser.Name, path);
-
             // The key opened here is closed once the value is written.
             RegistryKey key = Registry.CurrentUser.OpenSubKey(path, true);
             if (key == null)
@@ -95,7 +93,6 @@ namespace EvdeVel.Common
                 }
             }
             key.Close();
-            return;
         }
 
         public static void SetValue(string path, string name, object value, RegistryValueKind valueKind)

@@ -52,14 +52,11 @@ namespace EvdeVel.Common
         public const char SPACE = ' ';
         public const char EQUAL = '=';
         public const string EQUAL_STRING = "=";
-        /// <summary>
-        /// Holds a colon despite its name; code splitting on this constant splits on ':'.
-        /// </summary>
-        public const char SEMICOLON = ':';
+        public const char COLON = ':';
         /// <summary>
         /// Also listed as a name-only switch, so "/?" or "-?" is accepted as a switch.
         /// </summary>
-        public const string QUESTONMARK = "?";
+        public const string QUESTIONMARK = "?";
 
         /// <summary>
         /// InvokeApplication arguments
@@ -123,13 +120,13 @@ namespace EvdeVel.Common
         };
 
         /// <summary>
-        /// Switches that take no value; QUESTONMARK and SHORT_HELP_ARG hold the same text, so the
+        /// Switches that take no value; QUESTIONMARK and SHORT_HELP_ARG hold the same text, so the
         /// set stores it once.
         /// </summary>
         public static HashSet<string> NameOnlyArgs = new HashSet<string>() {
              LARGEUI_ARG, UNREG_ARG, REG_ARG, SHORT_REG_ARG, SHORT_UNREG_ARG,
              TDON_ARG,TDOFF_ARG, ADD_URL_ARG, SHORT_ADD_URL_ARG, LAB_ARG, SHORT_LAB_ARG, SHOWUI_ARG, HELP_ARG,
-             SHORT_HELP_ARG, QUESTONMARK, DEBUG_ARG, LIVEDEBUG_ARG, NOLOG_ARG, NOCONFIG_ARG, NOREGISTRY_ARG,
+             SHORT_HELP_ARG, QUESTIONMARK, DEBUG_ARG, LIVEDEBUG_ARG, NOLOG_ARG, NOCONFIG_ARG, NOREGISTRY_ARG,
              NOFILE_ARG, READONLY_ARG, UNATTENDEDMODE_ARG, FORCEDOWNLOAD_ARG,
              UNBLOCK_ARG, PER_MACHINE, NOUPDATE_ARG, ADD_STARTMENU_ARG, REMOVE_URL_ARG
          };
@@ -280,11 +277,7 @@ namespace EvdeVel.Common
         public const string SPIDER_MESSAGE_SPIDER_UIACTIVE = "SpiderUIActive";
         public const string SPIDER_MESSAGE_DOWNLOAD_START = "DownloadStart";
         public const string SPIDER_MESSAGE_ERROR = "SpiderErrorMessage";
-        /// <summary>
-        /// The value is spelled correctly even though the constant name is misspelled; the peer
-        /// matches on the value.
-        /// </summary>
-        public const string SPIDER_MESSAGE_FALIURE = "SpiderFailureMessage";
+        public const string SPIDER_MESSAGE_FAILURE = "SpiderFailureMessage";
         public const string SPIDER_MESSAGE_READY = "SpiderReady";
 
     }

@@ -83,7 +83,7 @@ namespace EvdeVel.Common
                     {
                         // Drops trailing '?' characters so a URL with an empty query string is
                         // requested without them.
-                        url = url.TrimEnd(Constants.QUESTONMARK.ToCharArray());
+                        url = url.TrimEnd(Constants.QUESTIONMARK.ToCharArray());
                         client.DownloadFile(url, file);
                         Logger.LogFormat("download file succeed", url, file);
                     }

@@ -322,9 +322,9 @@ namespace EvdeVel.Common
 		/// parse the Auth Type from server settings xml data
 		/// </summary>
 		/// <param name="settingsXml"></param>
-		/// <param name="serverVerion"></param>
+		/// <param name="serverVersion"></param>
 		/// <returns></returns>
-		internal static int ParseAuthType(string settingsXml, out string serverVerion)
+		internal static int ParseAuthType(string settingsXml, out string serverVersion)
 		{
 			//http://www.codeproject.com/Articles/170443/XML-manipulation-with-a-secure-XmlDocument
 			var settings = new XmlReaderSettings();
@@ -340,7 +340,7 @@ namespace EvdeVel.Common
 			.Descendants("parameter");
 
 			var authValue = parameters.FirstOrDefault(n => n.Attribute("name").Value == "authType").Attribute("value").Value;
-			serverVerion = string.Empty;
+			serverVersion = string.Empty;
 
 			int value;
 
@@ -451,10 +451,10 @@ namespace EvdeVel.Common
 		/// <returns>Server version</returns>
 		public static string GetServerVersion(string url)
 		{
-			string srURL = Utility.GetInvariantServerUrl(url);
-			if (m_serverVersion.ContainsKey(srURL))
+			string serverUrl = Utility.GetInvariantServerUrl(url);
+			if (m_serverVersion.ContainsKey(serverUrl))
 			{
-				return m_serverVersion[srURL];
+				return m_serverVersion[serverUrl];
 			}
 
 			Logger.Log(string.Format("Get server version for: {0}", url));
@@ -464,12 +464,12 @@ namespace EvdeVel.Common
 			string buildNumber = string.Empty;
 			HttpWebRequest request;
 
-			int authType = GetAuthType(srURL, out serverVersion);
+			int authType = GetAuthType(serverUrl, out serverVersion);
 			// Unlike IsSSO, the invalid type is not cached here, so a later IsSSO call can still
 			// retry the server.
-			if (authType != INVALID_AUTH_TYPE && !m_serverAuthType.ContainsKey(srURL))
+			if (authType != INVALID_AUTH_TYPE && !m_serverAuthType.ContainsKey(serverUrl))
 			{
-				m_serverAuthType.Add(srURL, authType);
+				m_serverAuthType.Add(serverUrl, authType);
 			}
 			if (!string.IsNullOrEmpty(serverVersion))
 			{
@@ -477,7 +477,7 @@ namespace EvdeVel.Common
 				return serverVersion;
 			}
 
-			string serverVersionRequest = Utility.CombineUrl(srURL, SERVER_VERSION_METHOD);
+			string serverVersionRequest = Utility.CombineUrl(serverUrl, SERVER_VERSION_METHOD);
 			try
 			{
 				Logger.Log(string.Format("Get server version from: {0}", serverVersionRequest));
@@ -498,7 +498,7 @@ namespace EvdeVel.Common
 				Logger.Log(string.Format("cannot get version: {0}", ex.Message));
 			}
 
-			serverVersionRequest = Utility.CombineUrl(srURL, SERVER_VERSION);
+			serverVersionRequest = Utility.CombineUrl(serverUrl, SERVER_VERSION);
 			request = WebRequest.Create(serverVersionRequest) as HttpWebRequest;
 			request.ContentType = XML_CONTENT_TYPE;
 			WebGateHelper.SetWebGateSettings(request);

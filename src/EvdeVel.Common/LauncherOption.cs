@@ -593,8 +593,6 @@ namespace EvdeVel.Common
 
         public string GetVersionFromServer(string url)
         {
-            var urlElement = new UrlElement();
-            urlElement.Url = url;
             return HttpHelper.GetServerVersion(url);
         }
 

@@ -159,7 +159,7 @@ namespace EvdeVel.Common
                 {
                     m_logTimer.Dispose();
                 }
-                m_logTimer = new Timer(OnTmerTick, null, 1000, m_logInterval);
+                m_logTimer = new Timer(OnTimerTick, null, 1000, m_logInterval);
 
                 ForceLog("--------------------------------");
                 ForceLog("Log start.");
@@ -267,23 +267,23 @@ namespace EvdeVel.Common
 
                 foreach (var s in stringArray)
                 {
-                    string ss;
+                    string levelName;
                     
                     // "Information" is accepted as an alias for the enum name Info.
                     if (s.Equals("Information"))
                     {
-                        ss = "Info";
+                        levelName = "Info";
                     }
                     else
                     {
-                        ss = s;
+                        levelName = s;
                     }
 
                     LogLevel level;
 
                     // Unrecognised names are skipped. Enum.TryParse also accepts numeric strings,
                     // which are OR-ed in as raw bits.
-                    if (Enum.TryParse(ss, out level))
+                    if (Enum.TryParse(levelName, out level))
                     {
                         logLevel |= (int)level;
                     }
@@ -460,7 +460,7 @@ namespace EvdeVel.Common
             }
         }
 
-        private static void OnTmerTick(object state)
+        private static void OnTimerTick(object state)
         {
             FlushLog();
         }

@@ -211,7 +211,7 @@ namespace EvdeVel.Common
         {
             Logger.Log("IsEnabledTdForLauncher", LogLevel.Debug);
 
-            bool _isEnabledPelrobexClientLauncherTDLink = false;
+            bool isEnabled = false;
             string enabledTDkeyName = string.Empty;
             foreach (var keyValue in m_tdRegistryKeys)
             {
@@ -224,14 +224,14 @@ namespace EvdeVel.Common
                     {
                         Logger.Log(string.Format("{0} is on, key={1} value={2}",
                             keyShortName, key.Name, value), LogLevel.Debug);
-                        _isEnabledPelrobexClientLauncherTDLink = true;
+                        isEnabled = true;
                         enabledTDkeyName = keyValue.Key;
                         break;
                     }
                 }
             }
 
-            if (_isEnabledPelrobexClientLauncherTDLink)
+            if (isEnabled)
             {
                 foreach (var keyValue in m_tdRegistryKeys.Where(kv=> kv.Key != enabledTDkeyName).ToList())
                 {
@@ -246,7 +246,7 @@ namespace EvdeVel.Common
                     TurnOnOneTDLink(keyValue.Value, keyValue.Key);
                 }
             }
-            return _isEnabledPelrobexClientLauncherTDLink;
+            return isEnabled;
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace EvdeVel.Common
 
             RegistryKey regRoot = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes", true);
 
-            bool isCreateded = false;
+            bool isCreated = false;
             if (regRoot != null)
             {
                 try
@@ -422,11 +422,11 @@ namespace EvdeVel.Common
                     // This is reached even when CreateSubKey returned null, so success does not
                     // guarantee that createdKey is set.
                     Logger.Log(string.Format("Create {0} key succeed.", keyName), LogLevel.Debug);
-                    isCreateded = true;
+                    isCreated = true;
                 }
                 catch (Exception ex)
                 {
-                    isCreateded = false;
+                    isCreated = false;
                     Logger.LogException(ex);
                 }
                 finally
@@ -438,7 +438,7 @@ namespace EvdeVel.Common
                 }
             }
 
-            return isCreateded;
+            return isCreated;
         }
 
         static bool SetTDValue(RegistryKey tdKey)
@@ -488,12 +488,12 @@ namespace EvdeVel.Common
             RegistryKey regCurrentUser = Microsoft.Win32.Registry.CurrentUser;
 
             //QCS link
-            RegistryKey tdsKey = regCurrentUser.OpenSubKey(QCSCommandKeyName, true);
-            TurnOnOneLaunchLink(tdsKey, "QCS");
+            RegistryKey qcsKey = regCurrentUser.OpenSubKey(QCSCommandKeyName, true);
+            TurnOnOneLaunchLink(qcsKey, "QCS");
 
             //QC HTTP
-            RegistryKey tdKey = regCurrentUser.OpenSubKey(QCCommandKeyName, true);
-            TurnOnOneLaunchLink(tdKey, "QC");
+            RegistryKey qcKey = regCurrentUser.OpenSubKey(QCCommandKeyName, true);
+            TurnOnOneLaunchLink(qcKey, "QC");
         }
 
         /// <summary>

@@ -289,8 +289,8 @@ namespace EvdeVel.Common
             if (parameters.TryGetValue("skiposcheck", out string skiposcheck))
             {
                 // An unparsable value leaves SkipPreReqCheck null, so it is not passed on.
-                if (bool.TryParse(skiposcheck, out bool skiposchecknew))
-                    SkipPreReqCheck = skiposchecknew;
+                if (bool.TryParse(skiposcheck, out bool skipOsCheck))
+                    SkipPreReqCheck = skipOsCheck;
                 Logger.LogFormat("Spider parameter: SkipPreReqCheck: {0}", SkipPreReqCheck);
             }
 
