@@ -219,16 +219,16 @@ namespace EvdeVel.Spider
                 int firstIndexAmpersand = additionalParams.IndexOf('&', index + CERTIFICATE_SN_TOKEN.Length);
                 if (firstIndexAmpersand > 0 && firstIndexAmpersand > index)
                 {
-                    string str_temp = additionalParams.Substring(index + CERTIFICATE_SN_TOKEN.Length, firstIndexAmpersand - index - CERTIFICATE_SN_TOKEN.Length);
-                    byte[] bts = System.Text.Encoding.UTF8.GetBytes(str_temp);
-                    Array.Reverse(bts);
-                    string reversedStr = Encoding.UTF8.GetString(bts);
+                    string serialNumber = additionalParams.Substring(index + CERTIFICATE_SN_TOKEN.Length, firstIndexAmpersand - index - CERTIFICATE_SN_TOKEN.Length);
+                    byte[] serialBytes = System.Text.Encoding.UTF8.GetBytes(serialNumber);
+                    Array.Reverse(serialBytes);
+                    string reversedStr = Encoding.UTF8.GetString(serialBytes);
                     using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
                     {
-                        X509Certificate2Collection cers = store.Certificates.Find(X509FindType.FindBySerialNumber, reversedStr, false);
-                        if (cers.Count > 0)
+                        X509Certificate2Collection certificates = store.Certificates.Find(X509FindType.FindBySerialNumber, reversedStr, false);
+                        if (certificates.Count > 0)
                         {
-                            m_clientCertificate = cers[0];
+                            m_clientCertificate = certificates[0];
                         }
                     }
                 }
@@ -709,8 +709,6 @@ namespace EvdeVel.Spider
                 using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     System.Reflection.PortableExecutable.PEHeader header = new System.Reflection.PortableExecutable.PEHeaders(stream).PEHeader;
-
-                    var magicStrings = header.Magic;
 
                     rOffset = (UInt32)header.CertificateTableDirectory.RelativeVirtualAddress;
                     certDirSize = (UInt32)header.CertificateTableDirectory.Size;
