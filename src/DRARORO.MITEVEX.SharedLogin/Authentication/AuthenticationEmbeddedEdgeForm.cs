@@ -128,8 +128,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                     this.authenticator_.OnError(errorArgs);
                 }
             }
-
-            return;
         }
 
         void AuthenticationEmbeddedEdgeForm_FormClosed(object sender, FormClosedEventArgs e)
@@ -249,8 +247,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             RetryTimer_.Tick += new EventHandler(OnRetryTick);
             RetryTimer_.Interval = 100;
             RetryTimer_.Enabled = false;
-
-            return;
         }
 
         private void OnCoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)

@@ -26,7 +26,7 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             bool success = false;
             try
             {
-                InitilizeIE();
+                InitializeIE();
                 webBrowser_.IsWebBrowserContextMenuEnabled = false;
                 // Script errors of the login pages are not shown as dialogs.
                 webBrowser_.ScriptErrorsSuppressed = true;
@@ -54,8 +54,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 
             // Show "Navigating..." message
             ShowNavigationStatusMessage(STATUS_NAVIGATING_MSG + " " + e.Url.ToString());
-
-            return;
         }
 
         private void webBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
@@ -113,8 +111,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
             }
 
             Trace.WriteLine("[SLM::AuthenticationEmbeddedIEForm::Navigated] Done.");
-
-            return;
         }
 
         private void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -136,25 +132,20 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
                 }
                 webBrowser_.DocumentCompleted -= new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
             }
-
-            return;
         }
 
-        private void InitilizeIE()
+        private void InitializeIE()
         {
             webBrowser_ = new WebBrowser();
 
             webBrowser_.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
-            System.Drawing.Point webBrowser_Location_101 = new System.Drawing.Point(0, 0);
-            this.webBrowser_.Location = webBrowser_Location_101;
-            System.Drawing.Size webBrowser_MinimumSize_10109 = new System.Drawing.Size(20, 20);
-            this.webBrowser_.MinimumSize = webBrowser_MinimumSize_10109;
+            this.webBrowser_.Location = new System.Drawing.Point(0, 0);
+            this.webBrowser_.MinimumSize = new System.Drawing.Size(20, 20);
             this.webBrowser_.Dock = System.Windows.Forms.DockStyle.Fill;
             this.webBrowser_.Name = "webBrowser_";
-            System.Drawing.Size webBrowser_Size_10113 = new System.Drawing.Size(584, 736);
-            this.webBrowser_.Size = webBrowser_Size_10113;
+            this.webBrowser_.Size = new System.Drawing.Size(584, 736);
             this.webBrowser_.TabIndex = 0;
             this.webBrowser_.DocumentCompleted += this.webBrowser_DocumentCompleted;
             this.webBrowser_.Navigated += webBrowser_Navigated;
@@ -164,8 +155,6 @@ namespace DRARORO.MITEVEX.SharedLogin.Authentication
 
             // Starts hidden; DocumentCompleted shows it after the first page loads.
             webBrowser_.Visible = false;
-
-            return;
         }
 
         /// <summary>
