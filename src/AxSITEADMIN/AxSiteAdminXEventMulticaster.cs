@@ -18,33 +18,27 @@ namespace AxSITEADMIN {
         }
         
         public virtual void OnActivate() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnActivate(parent, e);
+            this.parent.RaiseOnOnActivate(parent, new System.EventArgs());
         }
         
         public virtual void OnClick() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnClick(parent, e);
+            this.parent.RaiseOnOnClick(parent, new System.EventArgs());
         }
         
         public virtual void OnCreate() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnCreate(parent, e);
+            this.parent.RaiseOnOnCreate(parent, new System.EventArgs());
         }
         
         public virtual void OnDblClick() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnDblClick(parent, e);
+            this.parent.RaiseOnOnDblClick(parent, new System.EventArgs());
         }
         
         public virtual void OnDestroy() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnDestroy(parent, e);
+            this.parent.RaiseOnOnDestroy(parent, new System.EventArgs());
         }
         
         public virtual void OnDeactivate() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnDeactivate(parent, e);
+            this.parent.RaiseOnOnDeactivate(parent, new System.EventArgs());
         }
         
         public virtual void OnKeyPress(ref short key) {
@@ -56,8 +50,7 @@ namespace AxSITEADMIN {
         }
         
         public virtual void OnPaint() {
-            System.EventArgs e = new System.EventArgs();
-            this.parent.RaiseOnOnPaint(parent, e);
+            this.parent.RaiseOnOnPaint(parent, new System.EventArgs());
         }
     }
 }
