@@ -21,40 +21,33 @@ namespace AxSPIDERLib {
 		}
 
 		public virtual void OnReady() {
-			EventArgs e = new EventArgs();
-			parent.RaiseOnOnReady(parent, e);
+			parent.RaiseOnOnReady(parent, new EventArgs());
 		}
 
 		public virtual void OnUIActive() {
-			EventArgs e = new EventArgs();
-			parent.RaiseOnOnUIActive(parent, e);
+			parent.RaiseOnOnUIActive(parent, new EventArgs());
 		}
 
 		public virtual void OnDownloadProgress(int fileNo, int totalFiles, string description) {
 			// fileNo, totalFiles and description are passed through unchanged, so any range or
 			// numbering rule is whatever the component sends.
-			ILoaderEvents_OnDownloadProgressEvent e = new ILoaderEvents_OnDownloadProgressEvent(fileNo, totalFiles, description);
-			parent.RaiseOnOnDownloadProgress(parent, e);
+			parent.RaiseOnOnDownloadProgress(parent, new ILoaderEvents_OnDownloadProgressEvent(fileNo, totalFiles, description));
 		}
 
 		public virtual void OnFileDownloadProgress(int percentage) {
-			ILoaderEvents_OnFileDownloadProgressEvent e = new ILoaderEvents_OnFileDownloadProgressEvent(percentage);
-			parent.RaiseOnOnFileDownloadProgress(parent, e);
+			parent.RaiseOnOnFileDownloadProgress(parent, new ILoaderEvents_OnFileDownloadProgressEvent(percentage));
 		}
 
 		public virtual void OnError(string message) {
-			ILoaderEvents_OnErrorEvent e = new ILoaderEvents_OnErrorEvent(message);
-			parent.RaiseOnOnError(parent, e);
+			parent.RaiseOnOnError(parent, new ILoaderEvents_OnErrorEvent(message));
 		}
 
 		public virtual void OnFailure(string message) {
-			ILoaderEvents_OnFailureEvent e = new ILoaderEvents_OnFailureEvent(message);
-			parent.RaiseOnOnFailure(parent, e);
+			parent.RaiseOnOnFailure(parent, new ILoaderEvents_OnFailureEvent(message));
 		}
 
 		public virtual void OnDownloadStart() {
-			EventArgs e = new EventArgs();
-			parent.RaiseOnOnDownloadStart(parent, e);
+			parent.RaiseOnOnDownloadStart(parent, new EventArgs());
 		}
 	}
 
