@@ -158,7 +158,7 @@ namespace EvdeVel.Spider
                 {
                     await ProcessComponents(components);
 
-                    MergeManifest(manifestFileNames); // X509_026
+                    MergeManifest(manifestFileNames);
                 }
                 Logger.Log("Spider started");
                 return true;
